@@ -20,7 +20,7 @@ namespace Example
             Application.EnableVisualStyles();
             Form form = new Form();
             form.Text = "vmMelsecClient";
-            form.ClientSize = new System.Drawing.Size(280, 420);
+            form.ClientSize = new System.Drawing.Size(320, 480);
 
             vmMelsecClient client = new vmMelsecClient();
             client.Name = "melsecClient";

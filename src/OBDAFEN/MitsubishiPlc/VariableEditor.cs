@@ -189,7 +189,6 @@ namespace OBDAFEN.MitsubishiPlc
             grid[0, 6] = cID;
             grid[0, 6].View = columnHeadFont;
 
-            typeEditor.StandardValues = deviceItems;
             typeEditor.EditableMode = EditableMode.Focus | EditableMode.SingleClick | EditableMode.AnyKey | EditableMode.F2Key;
             typeEditor.Control.DropDownStyle = ComboBoxStyle.DropDownList;            
 
@@ -308,8 +307,9 @@ namespace OBDAFEN.MitsubishiPlc
                 var name = (grid[i, 2].Value == null) ? "" : grid[i, 2].Value.ToString();
                 var type = (grid[i, 3].Value == null) ? "" : grid[i, 3].Value.ToString();
                 var strType = (grid[i, 4].Value == null) ? "" : grid[i, 4].Value.ToString();
-                var bit = (grid[i, 5].Value == null) ? "" : grid[i, 5].Value.ToString();
-                // A missing size becomes "0", while other missing fields become "".
+                // A blank bit means no bit is selected; it and a missing bit or size become "0",
+                // while other missing fields become "".
+                var bit = (grid[i, 5].Value == null || grid[i, 5].Value.ToString() == "") ? "0" : grid[i, 5].Value.ToString();
                 var size = (grid[i, 6].Value == null) ? "0" : grid[i, 6].Value.ToString();
                 // Rows without a name are skipped, not refused.
                 if (name == "")

@@ -1324,10 +1324,10 @@ namespace OBDAFEN.MitsubishiPlc
         /// </summary>
         private void picIoState_Paint(object sender, PaintEventArgs e)
         {
-            // Hooked to tpTest.Paint, not the picture box, so the lamp is drawn in tpTest
-            // coordinates at picIoState's location. It redraws when tpTest is refreshed or
-            // invalidated.
-            Rectangle rcBound = new Rectangle(picIoState.Location, picIoState.Size);
+            // Hooked to picIoState.Paint and drawn in its own coordinates; tpTest lies under
+            // splitContainer1, so a lamp drawn there is never seen. It redraws when picIoState is
+            // invalidated or tpTest is refreshed.
+            Rectangle rcBound = new Rectangle(0, 0, picIoState.Width - 1, picIoState.Height - 1);
 
             GraphicsPath path = new GraphicsPath();
             path.AddEllipse(rcBound);
@@ -2845,7 +2845,7 @@ namespace OBDAFEN.MitsubishiPlc
             this.tpTest.TabIndex = 1;
             this.tpTest.Text = "测试";
             this.tpTest.UseVisualStyleBackColor = true;
-            this.tpTest.Paint += new System.Windows.Forms.PaintEventHandler(this.picIoState_Paint);
+            this.picIoState.Paint += new System.Windows.Forms.PaintEventHandler(this.picIoState_Paint);
             // 
             // btnWrite
             // 
