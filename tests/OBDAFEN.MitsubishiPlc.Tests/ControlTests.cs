@@ -33,9 +33,10 @@ namespace OBDAFEN.MitsubishiPlc.Tests
         [Fact]
         public void StartFailsWhereNothingListens()
         {
-            int port;
-            using (var plc = new FakePlc())
-                port = plc.Port;
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
             using (var host = new Host("noListener"))
             {
                 host.Client.IpAddr = "127.0.0.1";

@@ -78,8 +78,9 @@ namespace OBDAFEN.MitsubishiPlc.Tests
                     }
                 }
             }
-            catch (SocketException)
+            catch (Exception)
             {
+                // The listener was stopped, or the control closed the connection.
             }
         }
 
