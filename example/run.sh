@@ -8,7 +8,9 @@ here="$(cd "$(dirname "$0")" && pwd)"
 nc -lk 127.0.0.1 5000 >/dev/null &
 plc=$!
 trap 'kill $plc 2>/dev/null' EXIT
-export PATH="$here/../stubs:$PATH" TEMP="${TEMP:-/tmp}" MONO_IOMAP=all
+# TEMP ends in a slash: the control appends "\" and the file name, and mono drops that backslash
+# from the path it hands to notepad.exe.
+export PATH="$here/../stubs:$PATH" TEMP=/tmp/ MONO_IOMAP=all
 cd "$here/bin/Debug/net48"
 if [ -n "${DISPLAY:-}" ]; then
     mono Example.exe "$@"
