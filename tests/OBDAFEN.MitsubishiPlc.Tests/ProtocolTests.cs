@@ -80,15 +80,21 @@ namespace OBDAFEN.MitsubishiPlc.Tests
             return reply;
         }
 
+        private static Host Connected(FakePlc plc, string name)
+        {
+            var host = new Host(name);
+            host.Client.IpAddr = "127.0.0.1";
+            host.Client.PortNum = plc.Port;
+            Assert.True(host.Client.Start());
+            return host;
+        }
+
         [Fact]
         public void BitFramesOf3EClientReachThePlcThroughTheControl()
         {
             using (var plc = new FakePlc(Answer))
-            using (var host = new Host("frames3E"))
+            using (var host = Connected(plc, "frames3E"))
             {
-                host.Client.IpAddr = "127.0.0.1";
-                host.Client.PortNum = plc.Port;
-                Assert.True(host.Client.Start());
                 var client = Harness.Get<MelsecMcClient>(host.Client, "m_extReadwriteManager");
 
                 Assert.Equal(0, client.WriteBitsByCode(MelsecMcClient.DeviceCode.M, 0x10, new[] { true, false, true }));
@@ -106,11 +112,8 @@ namespace OBDAFEN.MitsubishiPlc.Tests
         public void WordFramesOf1EAccessorReachThePlcThroughTheControl()
         {
             using (var plc = new FakePlc(Answer))
-            using (var host = new Host("frames1E"))
+            using (var host = Connected(plc, "frames1E"))
             {
-                host.Client.IpAddr = "127.0.0.1";
-                host.Client.PortNum = plc.Port;
-                Assert.True(host.Client.Start());
                 var accessor = Harness.Get<MelsecDeviceAccessor>(host.Client, "m_readwriteManager");
 
                 Assert.Equal(0, accessor.WriteBytesCore(MelsecDeviceAccessor.DeviceCode.D, 100, new byte[] { 1, 2, 3 }));

@@ -69,8 +69,9 @@ namespace OBDAFEN.FloatControl
 
             public void MakeFloatable(int left, int top, int width, int height)
             {
+                // Already floating in this Floaty's window.
                 Control parent = _container.Parent;
-                if (parent == null || parent is Form && ((Form)parent).Tag == this)
+                if (parent is Form && ((Form)parent).Tag == this)
                     return;
                 DockStyle dock = _container.Dock;
                 Rectangle bounds = _container.Bounds;
