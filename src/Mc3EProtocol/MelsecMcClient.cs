@@ -421,16 +421,17 @@ namespace Mc3EProtocol
 		{
 			int codeValue = (int)code;
 			int startPoint = point;
-			// The count field carries the requested length as passed in by the caller; the typed
-			// readers pass count*2, count*4 or count*8.
+			// The typed readers pass a byte length (count*2, count*4 or count*8); the count field of
+			// a word-unit read takes whole 16-bit words, so 5 bytes ask for 3 words.
+			int wordCount = length + 1 >> 1;
 			List<byte> payload = new List<byte>(6)
 			{
 				(byte)startPoint,
 				(byte)(startPoint >> 8),
 				(byte)(startPoint >> 16),
 				(byte)codeValue,
-				(byte)length,
-				(byte)(length >> 8)
+				(byte)wordCount,
+				(byte)(wordCount >> 8)
 			};
 			byte[] byteSend = this.GetCodec().BuildRequest(1025, 0, payload.ToArray());
 			byte[] message = this.SendAndCheck(byteSend);
@@ -498,7 +499,7 @@ namespace Mc3EProtocol
 
 		public static bool IsWordDevice(MelsecMcClient.DeviceCode code)
 		{
-			return !(code == MelsecMcClient.DeviceCode.D || code == MelsecMcClient.DeviceCode.SD || code == MelsecMcClient.DeviceCode.Z || code == MelsecMcClient.DeviceCode.ZR || code == MelsecMcClient.DeviceCode.R || code == MelsecMcClient.DeviceCode.W);
+			return (code == MelsecMcClient.DeviceCode.D || code == MelsecMcClient.DeviceCode.SD || code == MelsecMcClient.DeviceCode.Z || code == MelsecMcClient.DeviceCode.ZR || code == MelsecMcClient.DeviceCode.R || code == MelsecMcClient.DeviceCode.W);
 		}
 
 		/// <summary>

@@ -219,8 +219,8 @@ namespace McProtocol
 
 
 
-            // A reply shorter than the header updates neither the end code nor the data part, and
-            // the previous end code is returned.
+            // A reply shorter than the header reports 225 and, like an empty one, keeps the
+            // previous data part.
             if (pos <= recv.Length)
             {
                 // 応答データ長を取得
@@ -248,6 +248,10 @@ namespace McProtocol
 
                 // データ部を抜き取る。
                 System.Buffer.BlockCopy(recv, pos, _receiveData, 0, _receiveData.Length);
+            }
+            else
+            {
+                _endCode = 225;
             }
 
             return _endCode;

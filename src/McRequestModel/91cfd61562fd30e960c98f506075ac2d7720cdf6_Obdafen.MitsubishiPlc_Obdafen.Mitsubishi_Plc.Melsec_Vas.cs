@@ -42,8 +42,9 @@ namespace McRequestModel
 
         public byte ParseResponse(byte[] response)
         {
-            // An empty reply gets a nonzero end code, so callers always see a failure.
-            if (response.Length == 0)
+            // An empty reply, or one too short to hold the end code, gets a nonzero end code, so
+            // callers always see a failure.
+            if (response.Length < 2)
             {
                 EndCode = 225;
             }

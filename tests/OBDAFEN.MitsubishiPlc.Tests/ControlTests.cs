@@ -31,6 +31,28 @@ namespace OBDAFEN.MitsubishiPlc.Tests
         }
 
         [Fact]
+        public void StartAfterADroppedConnectionEndsTheOldWorkThread()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            using (var host = new Host("reconnect"))
+            {
+                host.Client.IpAddr = "127.0.0.1";
+                host.Client.PortNum = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+                Assert.True(host.Client.Start());
+                System.Threading.Thread oldWork = Harness.Get<System.Threading.Thread>(host.Client, "_tdWork");
+                listener.AcceptSocket().Close();
+                Assert.True(Harness.WaitFor(() => !host.Client.IsConnected, 3000));
+
+                Assert.True(host.Client.Start());
+                Assert.False(oldWork.IsAlive);
+                Assert.True(Harness.Get<System.Threading.Thread>(host.Client, "_tdWork").IsAlive);
+                host.Client.Stop();
+            }
+            listener.Stop();
+        }
+
+        [Fact]
         public void StartFailsWhereNothingListens()
         {
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
@@ -72,6 +94,12 @@ namespace OBDAFEN.MitsubishiPlc.Tests
                 var vars = Harness.Get<Dictionary<string, Variable>>(c, "_dicVars");
                 Assert.Equal("7", vars["level"].remark);
                 Assert.Equal("", vars["speed"].remark);
+
+                // The write is refused (no device address parses here), so it is tried, dropped
+                // after the fifth failure, and the value is not taken as written.
+                var queue = Harness.Get<List<Variable>>(c, "_arrChangedVariable_for_qiv_I_O");
+                Assert.True(Harness.WaitFor(() => { lock (queue) return queue.Count == 0; }, 3000));
+                Assert.Equal("", c.Get("level"));
             }
             Harness.DeleteSettings("writeTarget");
         }
@@ -127,7 +155,7 @@ namespace OBDAFEN.MitsubishiPlc.Tests
                 Assert.Equal("127.0.0.2", c.IpAddr);
                 Assert.Equal(5123, c.PortNum);
                 Assert.Equal(250, c.CycleTime);
-                Assert.Equal("MC3E", c.CommProtocol);
+                Assert.Equal("3E", c.CommProtocol);
                 Assert.True(c.EnableLog);
                 Assert.True(c.SaveToLogFile);
                 Assert.Equal(logDir, c.LogFilePath);
@@ -137,6 +165,31 @@ namespace OBDAFEN.MitsubishiPlc.Tests
                 Assert.Equal(new[] { 1, 2 }, vars.Select(v => v.sequence));
             }
             Harness.DeleteSettings("roundTrip");
+        }
+
+        [Fact]
+        public void LoadSettingsWhileConnectedKeepsThe3EWorkThreadAlive()
+        {
+            // The read pass runs every 20 ms tick; each load rebuilds the table it enumerates.
+            string[] variables = Enumerable.Range(0, 100).Select(i => "D," + i + ",v" + i + ",Int16,NONE,0,1").ToArray();
+            using (var plc = new FakePlc())
+            {
+                Harness.WriteSettings("reload", ".cfg", new Dictionary<string, string>
+                {
+                    { "tcpport", plc.Port.ToString() }, { "protocol", "MC3E" }, { "cycle", "20" }
+                }, variables);
+                using (var host = new Host("reload"))
+                {
+                    host.Client.LoadSettings();
+                    Assert.True(host.Client.Start());
+                    var work = Harness.Get<System.Threading.Thread>(host.Client, "_tdWork");
+                    for (int i = 0; i < 20; i++)
+                        host.Client.LoadSettings();
+                    Assert.True(work.IsAlive);
+                    host.Client.Stop();
+                }
+            }
+            Harness.DeleteSettings("reload");
         }
 
         [Fact]
@@ -228,18 +281,21 @@ namespace OBDAFEN.MitsubishiPlc.Tests
         [Fact]
         public void HexDisplayAndCollapseToggleBack()
         {
-            Harness.WriteSettings("hexCollapse", ".cfg", null, Speed);
+            Harness.WriteSettings("hexCollapse", ".cfg", new Dictionary<string, string> { { "showcontenttransaction", "True" } }, Speed);
             using (var host = new Host("hexCollapse"))
             {
                 vmMelsecClient c = host.Client;
+                Harness.Get<TabControl>(c, "tabControl").SelectedIndex = 1;
+                Harness.Pump(100);
                 c.LoadSettings();
                 Harness.Pump(100);
                 c.ShowContentsInHex = true;
                 Harness.Pump(100);
-                Assert.Equal(vmPubVarFuncs.StringValuesToHexString("D100"), c.srcgrid[1, 0].Value);
+                Assert.Equal(vmPubVarFuncs.StringValuesToHexString("42"), c.srcgrid[1, 2].Value);
+                Assert.Equal("D100", c.srcgrid[1, 0].Value);
                 c.ShowContentsInHex = false;
                 Harness.Pump(100);
-                Assert.Equal("D100", c.srcgrid[1, 0].Value);
+                Assert.Equal("42", c.srcgrid[1, 2].Value);
 
                 int height = c.Height;
                 int collapsed = Harness.Get<TabControl>(c, "tabControl").GetTabRect(0).Bottom + Harness.Get<StatusStrip>(c, "statusStrip1").Height;

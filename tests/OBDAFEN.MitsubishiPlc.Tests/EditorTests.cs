@@ -59,7 +59,8 @@ namespace OBDAFEN.MitsubishiPlc.Tests
         [Fact]
         public void DuplicateNameKeepsDialogOpen()
         {
-            VariableEditor editor = Open(new Dictionary<string, Variable>());
+            var vars = new Dictionary<string, Variable> { { "old", new Variable("M,5,old,Bit,NONE,3,1") } };
+            VariableEditor editor = Open(vars);
             AddRow(editor, "D", 100, "speed", "Int16", 1);
             AddRow(editor, "D", 102, "speed", "Int16", 1);
 
@@ -77,6 +78,8 @@ namespace OBDAFEN.MitsubishiPlc.Tests
 
             Assert.NotEqual(DialogResult.OK, editor.DialogResult);
             Assert.True(editor.Visible);
+            // The refused confirm leaves the caller's table as it was.
+            Assert.Equal(new[] { "old" }, vars.Keys.ToArray());
             editor.Close();
         }
     }

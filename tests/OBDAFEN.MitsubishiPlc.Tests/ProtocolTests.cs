@@ -27,8 +27,9 @@ namespace OBDAFEN.MitsubishiPlc.Tests
             Assert.Equal(0, codec.ParseResponse(new byte[] { 0xD0, 0, 0, 0xFF, 0xFF, 3, 0, 4, 0, 0, 0, 0xAA, 0xBB, 0xCC }));
             Assert.Equal(new byte[] { 0xAA, 0xBB }, codec.GetResponseBuffer());
             Assert.Equal(0xC059, codec.ParseResponse(new byte[] { 0xD0, 0, 0, 0xFF, 0xFF, 3, 0, 2, 0, 0x59, 0xC0 }));
-            // Shorter than the header: the previous end code stands.
-            Assert.Equal(0xC059, codec.ParseResponse(new byte[] { 0xD0, 0, 0 }));
+            // Shorter than the header: a failure, even after a success.
+            Assert.Equal(0, codec.ParseResponse(new byte[] { 0xD0, 0, 0, 0xFF, 0xFF, 3, 0, 2, 0, 0, 0 }));
+            Assert.Equal(225, codec.ParseResponse(new byte[] { 0xD0, 0, 0 }));
             Assert.Equal(225, codec.ParseResponse(new byte[] { 0xD0, 0, 0, 0xFF, 0xFF, 3, 0, 1, 0, 0, 0 }));
             Assert.Equal(225, codec.ParseResponse(new byte[] { 0xD0, 0, 0, 0xFF, 0xFF, 3, 0, 6, 0, 0, 0, 1 }));
         }
@@ -45,12 +46,20 @@ namespace OBDAFEN.MitsubishiPlc.Tests
         }
 
         [Fact]
+        public void WordDevicesAreTold()
+        {
+            Assert.True(MelsecMcClient.IsWordDevice(MelsecMcClient.DeviceCode.D));
+            Assert.False(MelsecMcClient.IsWordDevice(MelsecMcClient.DeviceCode.M));
+        }
+
+        [Fact]
         public void RequestContextBuildsAndChecks1EFrames()
         {
             var context = new McRequestContext();
             Assert.Equal(new byte[] { 1, 0xFF, 0x00, 0x0A, 9 }, context.BuildRequest(1, new byte[] { 9 }));
             Assert.Equal(0, context.ParseResponse(new byte[] { 0x81, 0, 5, 6 }));
             Assert.Equal(new byte[] { 5, 6 }, context.ResponseData);
+            Assert.Equal(225, context.ParseResponse(new byte[] { 0x81 }));
             Assert.Equal(225, context.ParseResponse(new byte[0]));
 
             byte[] request = { 1, 0xFF, 0, 0x0A };
@@ -90,7 +99,7 @@ namespace OBDAFEN.MitsubishiPlc.Tests
         }
 
         [Fact]
-        public void BitFramesOf3EClientReachThePlcThroughTheControl()
+        public void FramesOf3EClientReachThePlcThroughTheControl()
         {
             using (var plc = new FakePlc(Answer))
             using (var host = Connected(plc, "frames3E"))
@@ -105,6 +114,11 @@ namespace OBDAFEN.MitsubishiPlc.Tests
                 Assert.Equal(0, client.ReadBitsByCode(MelsecMcClient.DeviceCode.M, 0x10, 3, out bits));
                 Assert.Equal(new byte[] { 0x01, 0x04, 1, 0, 0x10, 0, 0, 0x90, 3, 0 }, plc.Requests.Last().Skip(11).ToArray());
                 Assert.Equal(new[] { true, false, true }, bits);
+
+                // Eight bytes are four words: the count field of a word read holds 4.
+                byte[] data;
+                client.ReadBytesByCode(MelsecMcClient.DeviceCode.D, 100, 8, out data);
+                Assert.Equal(new byte[] { 4, 0 }, plc.Requests.Last().Skip(19).ToArray());
             }
         }
 

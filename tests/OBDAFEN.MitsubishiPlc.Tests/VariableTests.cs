@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Threading;
 using Xunit;
 
 namespace OBDAFEN.MitsubishiPlc.Tests
@@ -48,6 +50,29 @@ namespace OBDAFEN.MitsubishiPlc.Tests
             ((short[])copy.rawValue)[0] = 9;
             Assert.Equal("9,2", v.Value);
             Assert.False(v.Equals(clone));
+        }
+
+        [Fact]
+        public void ByteAndFloatValuesReadBackWhateverTheCulture()
+        {
+            var bytes = new Variable("D,0,B,Byte,NONE,0,2,5");
+            Assert.Equal("5", bytes.Value);
+            bytes.Value = "1,300";
+            Assert.Equal("B: Invalid byte value: 1,300", bytes.ErrMsg);
+
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var floats = new Variable("D,0,F,Float,NONE,0,2");
+                floats.Value = "1.5,2.25";
+                Assert.Equal("", floats.ErrMsg);
+                Assert.Equal("1.5,2.25", floats.Value);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

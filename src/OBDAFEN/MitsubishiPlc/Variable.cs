@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
@@ -209,10 +210,10 @@ namespace OBDAFEN.MitsubishiPlc
                             {
                                 float[] arr = rawValue as float[];
                                 for (int i = 0; i < arr.Length; ++i)
-                                    msg += "," + arr[i].ToString();
+                                    msg += "," + arr[i].ToString(CultureInfo.InvariantCulture);
                             }
                             else
-                                msg += "," + rawValue.ToString();
+                                msg += "," + Convert.ToString(rawValue, CultureInfo.InvariantCulture);
                         }
                         break;
                     case DataType.Double:
@@ -221,10 +222,10 @@ namespace OBDAFEN.MitsubishiPlc
                             {
                                 double[] arr = rawValue as double[];
                                 for (int i = 0; i < arr.Length; ++i)
-                                    msg += "," + arr[i].ToString();
+                                    msg += "," + arr[i].ToString(CultureInfo.InvariantCulture);
                             }
                             else
-                                msg += "," + rawValue.ToString();
+                                msg += "," + Convert.ToString(rawValue, CultureInfo.InvariantCulture);
                         }
                         break;
                     case DataType.String:
@@ -254,8 +255,9 @@ namespace OBDAFEN.MitsubishiPlc
 
             Variable v2 = var as Variable;
             // Only the stored values are compared, chosen by this tag's Type. Device, address and
-            // Name are ignored. Two distinct tags with no value are never equal.
-            if (v2 == null || v2.rawValue == null || rawValue == null)
+            // Name are ignored. Two distinct tags with no value, or with values of different types,
+            // are never equal.
+            if (v2 == null || v2.rawValue == null || rawValue == null || rawValue.GetType() != v2.rawValue.GetType())
                 return false;
 
             switch (Type)
@@ -488,7 +490,7 @@ namespace OBDAFEN.MitsubishiPlc
         {
             object value = null;
             string[] sVals;
-            // Byte and Unknown have no case here, so they return null and leave ErrMsg empty.
+            // Unknown has no case here, so it returns null and leaves ErrMsg empty.
             switch (Type)
             {
                 case DataType.Bit:
@@ -520,6 +522,22 @@ namespace OBDAFEN.MitsubishiPlc
                         }
                     }
                     value = bVals;
+                    break;
+                case DataType.Byte:
+                    sVals = v.Split(',');
+                    byte[] u8Vals = new byte[sVals.Length];
+                    for (int i = 0; i < sVals.Length; ++i)
+                    {
+                        byte sv;
+                        if (Byte.TryParse(sVals[i], out sv))
+                            u8Vals[i] = sv;
+                        else
+                        {
+                            ErrMsg = "Invalid byte value: " + v;
+                            break;
+                        }
+                    }
+                    value = u8Vals;
                     break;
                 case DataType.Int16:
                     sVals = v.Split(',');
@@ -594,9 +612,10 @@ namespace OBDAFEN.MitsubishiPlc
                     for (int i = 0; i < sVals.Length; ++i)
                     {
                         float sv;
-                        // float and double parsing follow the current culture, so the decimal
-                        // separator depends on it.
-                        if (float.TryParse(sVals[i], out sv))
+                        // float and double are parsed, and formatted by Value, in the invariant
+                        // culture, so the decimal separator is always '.' and never the ','
+                        // that separates the elements.
+                        if (float.TryParse(sVals[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out sv))
                             fVals[i] = sv;
                         else
                         {
@@ -612,7 +631,7 @@ namespace OBDAFEN.MitsubishiPlc
                     for (int i = 0; i < sVals.Length; ++i)
                     {
                         double sv;
-                        if (double.TryParse(sVals[i], out sv))
+                        if (double.TryParse(sVals[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out sv))
                             dVals[i] = sv;
                         else
                         {

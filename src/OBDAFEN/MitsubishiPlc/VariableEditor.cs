@@ -287,7 +287,9 @@ namespace OBDAFEN.MitsubishiPlc
 
         private void okButton_Click(object e, System.EventArgs o)
         {
-            variables.Clear();
+            // Rows are gathered apart first, so a refused confirm leaves the caller's dictionary
+            // as it was.
+            var confirmed = new Dictionary<string, Variable>();
             int i = 1;
             while(i < grid.RowsCount)
             {
@@ -318,7 +320,7 @@ namespace OBDAFEN.MitsubishiPlc
                     continue;
                 }
 
-                if(!variables.ContainsKey(name))
+                if(!confirmed.ContainsKey(name))
                 {
                     // Fields are joined in grid column order: device, addr, name, type, strType,
                     // bit, size.
@@ -326,7 +328,7 @@ namespace OBDAFEN.MitsubishiPlc
                     // This is the grid row, so skipped rows leave gaps. If rows 1 and 3 are named
                     // and row 2 is blank, the sequences are 1 and 3.
                     variable.sequence = i;
-                    variables.Add(name, variable);
+                    confirmed.Add(name, variable);
                 }
                 else
                 {
@@ -337,6 +339,10 @@ namespace OBDAFEN.MitsubishiPlc
 
                 i++;
             }
+
+            variables.Clear();
+            foreach (var kv in confirmed)
+                variables.Add(kv.Key, kv.Value);
 
             DialogResult = DialogResult.OK;
             Close();
@@ -463,7 +469,7 @@ namespace OBDAFEN.MitsubishiPlc
             this.ClientSize = new System.Drawing.Size(711, 380);
             this.ControlBox = false;
             this.Controls.Add(this.splitContainer);
-            this.Font = new System.Drawing.Font("굴림체", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
+            this.Font = new System.Drawing.Font("굴림체", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(129)));
             this.Name = "VariableEditor";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "변수 추가";
@@ -509,8 +515,8 @@ namespace OBDAFEN.MitsubishiPlc
                 {
                     switch(sender.Value.ToString().ToUpper())
                     {
-                        // STRING defaults its format to Unicode and clears and locks the bit. Size
-                        // is left as it was.
+                        // STRING defaults its format to Unicode, clears and locks the bit, and
+                        // leaves the size as it was but editable.
                         case "STRING":
                             owner.grid[sender.Position.Row, 4].Value = "Unicode";
                             // stringFormatEditor is one instance shared by column 4 of every row,
@@ -520,6 +526,8 @@ namespace OBDAFEN.MitsubishiPlc
 
                             owner.grid[sender.Position.Row, 5].Value = "";
                             owner.grid[sender.Position.Row, 5].Editor.EnableEdit = false;
+
+                            owner.grid[sender.Position.Row, 6].Editor.EnableEdit = true;
 
                             break;
                         // BOOL needs a bit, and its size is forced to "0" and locked.

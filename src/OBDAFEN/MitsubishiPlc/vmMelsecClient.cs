@@ -299,12 +299,13 @@ namespace OBDAFEN.MitsubishiPlc
                             return;
 
                         chkDisplayInHex.Checked = value;
-                        for (int row = 0; row < srcgrid.Rows.Count; row++)
+                        // Only the value column below the header is converted.
+                        for (int row = 1; row < srcgrid.Rows.Count; row++)
                         {
                             if (value)
-                                srcgrid[row, 0].Value = vmPubVarFuncs.StringValuesToHexString(srcgrid[row, 0].Value.ToString());
+                                srcgrid[row, 2].Value = vmPubVarFuncs.StringValuesToHexString(srcgrid[row, 2].Value.ToString());
                             else
-                                srcgrid[row, 0].Value = vmPubVarFuncs.HexStringValuesToString(srcgrid[row, 0].Value.ToString());
+                                srcgrid[row, 2].Value = vmPubVarFuncs.HexStringValuesToString(srcgrid[row, 2].Value.ToString());
                         }
                     }));
                 }
@@ -456,9 +457,9 @@ namespace OBDAFEN.MitsubishiPlc
         {
             get
             {
-                // Returns the enum name, e.g. "MC1E", while the setter only accepts "1E", "3E" or
-                // "4E". Any other value leaves the frame unchanged.
-                return m_mcFrame.ToString();
+                // Returns "1E", "3E" or "4E", the names the setter accepts, so a serialized value
+                // reads back. Any other value leaves the frame unchanged.
+                return m_mcFrame.ToString().Substring(2);
             }
             set
             {
@@ -683,8 +684,11 @@ namespace OBDAFEN.MitsubishiPlc
                 IPAddress ip = IPAddress.Parse(_strIpAddr);
 
                 // Send blocks for up to _pingTimeout ms (5000 by default). When called from
-                // IdleTimer this happens on the UI thread.
-                System.Net.NetworkInformation.PingReply pingResult = _pingSender.Send(ip, _pingTimeout);
+                // IdleTimer this happens on the UI thread. One Ping object cannot send twice at
+                // once, so the check thread, the timer and Start take turns.
+                System.Net.NetworkInformation.PingReply pingResult;
+                lock (_pingSender)
+                    pingResult = _pingSender.Send(ip, _pingTimeout);
 
                 timeused = pingResult.RoundtripTime; // 获取响应时间
 
@@ -1348,7 +1352,7 @@ namespace OBDAFEN.MitsubishiPlc
 
             e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
             e.Graphics.FillEllipse(brush, rcBound);
-            e.Graphics.DrawEllipse(new Pen(Color.DarkGray), rcBound);
+            e.Graphics.DrawEllipse(Pens.DarkGray, rcBound);
 
             path.Dispose();
             brush.Dispose();
@@ -1485,20 +1489,25 @@ namespace OBDAFEN.MitsubishiPlc
                 // Any exception, such as a missing section, is logged and false is returned.
                 // Fields assigned before the failure keep their new values, and the controls are
                 // not refreshed.
-                _dicVars.Clear();
-                string[] keys = variables.GetKeys();
-
-                int index = 1;
-                foreach (string key in keys)
+                // The lock keeps a running read pass from enumerating the table while it is
+                // rebuilt.
+                lock (_dicVars)
                 {
-                    if (_dicVars.ContainsKey(key))
-                        continue;
+                    _dicVars.Clear();
+                    string[] keys = variables.GetKeys();
 
-                    string value = variables.Get(key);
-                    Variable v = new Variable(value);
-                    // sequence starts at 1 because grid row 0 is the header.
-                    v.sequence = index++;
-                    _dicVars.Add(key, v);
+                    int index = 1;
+                    foreach (string key in keys)
+                    {
+                        if (_dicVars.ContainsKey(key))
+                            continue;
+
+                        string value = variables.Get(key);
+                        Variable v = new Variable(value);
+                        // sequence starts at 1 because grid row 0 is the header.
+                        v.sequence = index++;
+                        _dicVars.Add(key, v);
+                    }
                 }
             }
             catch (Exception ex)
@@ -1561,6 +1570,16 @@ namespace OBDAFEN.MitsubishiPlc
 
             string strRepresentIP = IpAddr;
             int nRepresentPort = PortNum;
+
+            // A work thread left idling by a dropped connection is ended, and the old client
+            // closed, before the new connection, so only one thread sends on one socket.
+            if (_tdWork != null && _tdWork.IsAlive)
+            {
+                _ctks_for_sock_state.Cancel();
+                _aev_for_qiv_I_O.WaitOne();
+            }
+            if (_tcpClient != null)
+                _tcpClient.Close();
 
             _chdTcpPacketEventArrived = new TcpChannelEventHandler<TcpChannelReceivedEventArgs>(_OnBytesReceived);
             int tmNoDataTime = IdleTime;
@@ -1683,9 +1702,10 @@ namespace OBDAFEN.MitsubishiPlc
         private bool _ioCheckState()
         {
             // Drains the write queue filled by Set. Each entry is parsed from remark, written,
-            // then read back with the same address and size. v.flags counts failed read-back
-            // compares: a mismatch keeps the entry queued for the next 20 ms tick. On the fifth
-            // failure the error is reported and the entry is dropped.
+            // then read back with the same address and size. v.flags counts failed tries (a
+            // read-back mismatch, a refused call or an exception): a failure keeps the entry
+            // queued for the next 20 ms tick. On the fifth failure the error is reported and the
+            // entry is dropped.
             int cntCheck = 0;
             lock (_arrChangedVariable_for_qiv_I_O)
             {
@@ -1704,6 +1724,7 @@ namespace OBDAFEN.MitsubishiPlc
                         continue;
                     }
                     Variable vTemp = new Variable(v);
+                    int flagsBefore = v.flags;
                     // In Simulate mode the pass returns at the first queued entry. The queue is
                     // left unchanged.
                     if (Simulate) return true;
@@ -1836,10 +1857,15 @@ namespace OBDAFEN.MitsubishiPlc
                             ErrMsg = "标签拼写或地址错误: " + v.Name;
                             return false;
                         }
+                        // Any other refused write or read counts as one failed try, like a
+                        // mismatch, so the value is not taken as written.
+                        if (cntCheck != 0)
+                            v.flags = flagsBefore + 1;
                     }
                     catch (Exception ex)
                     {
                         ErrMsg = ex.Message;
+                        v.flags = flagsBefore + 1;
                     }
                     // Only the work thread touches _arrChangedVariable, so it is filled without a
                     // lock. The next read pass raises OnDataChanged for it.
@@ -1851,9 +1877,9 @@ namespace OBDAFEN.MitsubishiPlc
                             BeginInvoke(new Action(() => _ShowVariableValue(v)));
                     }
                 }
-                // Rebuilds the queue with only the entries still failing; null and settled entries
-                // are removed.
-                _arrChangedVariable_for_qiv_I_O = _arrChangedVariable_for_qiv_I_O.Where(item => item != null && item.flags != 0).ToList();
+                // Keeps in the queue only the entries still failing; null and settled entries are
+                // removed. The list itself stays the same object, which Set locks.
+                _arrChangedVariable_for_qiv_I_O.RemoveAll(item => item == null || item.flags == 0);
             }
             // Reflects only the status code of the last call made in the pass.
             return cntCheck == 0;
@@ -1888,6 +1914,7 @@ namespace OBDAFEN.MitsubishiPlc
                         continue;
                     }
                     Variable vTemp = new Variable(v);
+                    int flagsBefore = v.flags;
                     try
                     {
                         object obj = v.ParseValue(v.remark);
@@ -2015,10 +2042,15 @@ namespace OBDAFEN.MitsubishiPlc
                             ErrMsg = "标签拼写或地址错误: " + v.Name;
                             return false;
                         }
+                        // Any other refused write or read counts as one failed try, like a
+                        // mismatch, so the value is not taken as written.
+                        if (cntCheck != 0)
+                            v.flags = flagsBefore + 1;
                     }
                     catch (Exception ex)
                     {
                         ErrMsg = ex.Message;
+                        v.flags = flagsBefore + 1;
                     }
                     if (v.flags == 0)
                     {
@@ -2029,7 +2061,7 @@ namespace OBDAFEN.MitsubishiPlc
                     }
                 }
                 if (_arrChangedVariable_for_qiv_I_O.Count > 0)
-                    _arrChangedVariable_for_qiv_I_O = _arrChangedVariable_for_qiv_I_O.Where(item => item != null && item.flags != 0).ToList();
+                    _arrChangedVariable_for_qiv_I_O.RemoveAll(item => item == null || item.flags == 0);
             }
             return cntCheck == 0;
         }
@@ -2350,25 +2382,25 @@ namespace OBDAFEN.MitsubishiPlc
             if (_rectCollapseAndScaleUp.Contains(_ptMouseCurPosition))
             {
                 if (this._changeHeight == 0)
-                    e.Graphics.FillRectangle(new SolidBrush(Color.Green), _rectCollapseAndScaleUp);
+                    e.Graphics.FillRectangle(Brushes.Green, _rectCollapseAndScaleUp);
                 else
                 {
                     Rectangle rc = _rectCollapseAndScaleUp;
                     // Collapsed state draws a flat bar: Inflate(0, -3) turns the 10x10 square into
                     // 10x4, 3 px down from the top.
                     rc.Inflate(0, -3);
-                    e.Graphics.FillRectangle(new SolidBrush(Color.Green), rc);
+                    e.Graphics.FillRectangle(Brushes.Green, rc);
                 }
             }
             else
             {
                 if (this._changeHeight == 0)
-                    e.Graphics.FillRectangle(new SolidBrush(Color.DarkGoldenrod), _rectCollapseAndScaleUp);
+                    e.Graphics.FillRectangle(Brushes.DarkGoldenrod, _rectCollapseAndScaleUp);
                 else
                 {
                     Rectangle rc = _rectCollapseAndScaleUp;
                     rc.Inflate(0, -3);
-                    e.Graphics.FillRectangle(new SolidBrush(Color.DarkGoldenrod), rc);
+                    e.Graphics.FillRectangle(Brushes.DarkGoldenrod, rc);
                 }
             }
         }
@@ -2406,9 +2438,9 @@ namespace OBDAFEN.MitsubishiPlc
             Rectangle rect = _rectExpandInfo;
             Pen pen = null;
             if (_rectExpandInfo.Contains(_ptMouseCurPosition))
-                pen = new Pen(Color.Blue);
+                pen = Pens.Blue;
             else
-                pen = new Pen(Color.Goldenrod);
+                pen = Pens.Goldenrod;
 
             // Draws two chevrons: lines from the top-left and bottom-left corners to the centre,
             // then the same shifted half a width right. For the 8x8 square the second chevron
@@ -2432,7 +2464,7 @@ namespace OBDAFEN.MitsubishiPlc
         {
             if (_rectExpandInfo.Contains(e.Location))
             {
-                Rectangle rc = new Rectangle(this.Location, this.Size);
+                Rectangle rc = new Rectangle(Point.Empty, this.Size);
                 // The floating window opens to the right of the control at twice its width, raised
                 // 40 px.
                 rc = new Rectangle(rc.Right, rc.Top, rc.Width * 2, rc.Height);
