@@ -193,6 +193,29 @@ namespace OBDAFEN.MitsubishiPlc.Tests
         }
 
         [Fact]
+        public void FailedReadsOf3ERaiseNoDataChanged()
+        {
+            using (var plc = new FakePlc())
+            {
+                Harness.WriteSettings("noChange", ".cfg", new Dictionary<string, string>
+                {
+                    { "tcpport", plc.Port.ToString() }, { "protocol", "MC3E" }, { "cycle", "20" }
+                }, Level);
+                using (var host = new Host("noChange"))
+                {
+                    int changes = 0;
+                    host.Client.OnDataChanged += (sender, e) => changes++;
+                    host.Client.LoadSettings();
+                    Assert.True(host.Client.Start());
+                    Harness.Pump(300);
+                    host.Client.Stop();
+                    Assert.Equal(0, changes);
+                }
+            }
+            Harness.DeleteSettings("noChange");
+        }
+
+        [Fact]
         public void LoadSettingsTakesTheLargerOfCfgAndBak()
         {
             using (var host = new Host("larger"))

@@ -255,10 +255,11 @@ namespace OBDAFEN.MitsubishiPlc
 
             Variable v2 = var as Variable;
             // Only the stored values are compared, chosen by this tag's Type. Device, address and
-            // Name are ignored. Two distinct tags with no value, or with values of different types,
-            // are never equal.
+            // Name are ignored. Two tags with no value are equal, so a failed read of a tag that
+            // has none reports no change. A tag with no value never equals one with a value, and
+            // values of different types are never equal.
             if (v2 == null || v2.rawValue == null || rawValue == null || rawValue.GetType() != v2.rawValue.GetType())
-                return false;
+                return v2 != null && v2.rawValue == null && rawValue == null;
 
             switch (Type)
             {
