@@ -499,7 +499,7 @@ namespace Mc3EProtocol
 
 		public static bool IsWordDevice(MelsecMcClient.DeviceCode code)
 		{
-			return (code == MelsecMcClient.DeviceCode.D || code == MelsecMcClient.DeviceCode.SD || code == MelsecMcClient.DeviceCode.Z || code == MelsecMcClient.DeviceCode.ZR || code == MelsecMcClient.DeviceCode.R || code == MelsecMcClient.DeviceCode.W);
+			return code == MelsecMcClient.DeviceCode.D || code == MelsecMcClient.DeviceCode.SD || code == MelsecMcClient.DeviceCode.Z || code == MelsecMcClient.DeviceCode.ZR || code == MelsecMcClient.DeviceCode.R || code == MelsecMcClient.DeviceCode.W;
 		}
 
 		/// <summary>
