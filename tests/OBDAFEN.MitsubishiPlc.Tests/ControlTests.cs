@@ -168,9 +168,10 @@ namespace OBDAFEN.MitsubishiPlc.Tests
         }
 
         [Fact]
-        public void LoadSettingsWhileConnectedKeepsThe3EWorkThreadAlive()
+        public void The3EReadPassSurvivesReloadsAndReportsNoFailedReadAsAChange()
         {
             // The read pass runs every 20 ms tick; each load rebuilds the table it enumerates.
+            // No address parses here, so every read fails and no value may change.
             string[] variables = Enumerable.Range(0, 100).Select(i => "D," + i + ",v" + i + ",Int16,NONE,0,1").ToArray();
             using (var plc = new FakePlc())
             {
@@ -180,6 +181,8 @@ namespace OBDAFEN.MitsubishiPlc.Tests
                 }, variables);
                 using (var host = new Host("reload"))
                 {
+                    int changes = 0;
+                    host.Client.OnDataChanged += (sender, e) => changes++;
                     host.Client.LoadSettings();
                     Assert.True(host.Client.Start());
                     var work = Harness.Get<System.Threading.Thread>(host.Client, "_tdWork");
@@ -187,32 +190,10 @@ namespace OBDAFEN.MitsubishiPlc.Tests
                         host.Client.LoadSettings();
                     Assert.True(work.IsAlive);
                     host.Client.Stop();
-                }
-            }
-            Harness.DeleteSettings("reload");
-        }
-
-        [Fact]
-        public void FailedReadsOf3ERaiseNoDataChanged()
-        {
-            using (var plc = new FakePlc())
-            {
-                Harness.WriteSettings("noChange", ".cfg", new Dictionary<string, string>
-                {
-                    { "tcpport", plc.Port.ToString() }, { "protocol", "MC3E" }, { "cycle", "20" }
-                }, Level);
-                using (var host = new Host("noChange"))
-                {
-                    int changes = 0;
-                    host.Client.OnDataChanged += (sender, e) => changes++;
-                    host.Client.LoadSettings();
-                    Assert.True(host.Client.Start());
-                    Harness.Pump(300);
-                    host.Client.Stop();
                     Assert.Equal(0, changes);
                 }
             }
-            Harness.DeleteSettings("noChange");
+            Harness.DeleteSettings("reload");
         }
 
         [Fact]
