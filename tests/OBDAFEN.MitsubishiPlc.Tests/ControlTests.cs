@@ -170,7 +170,8 @@ namespace OBDAFEN.MitsubishiPlc.Tests
         [Fact]
         public void The3EReadPassSurvivesReloadsAndReportsNoFailedReadAsAChange()
         {
-            // The read pass runs every 20 ms tick; each load rebuilds the table it enumerates.
+            // The read pass runs every 20 ms tick; for two seconds, loads rebuild the table it
+            // enumerates.
             // No address parses here, so every read fails and no value may change.
             string[] variables = Enumerable.Range(0, 100).Select(i => "D," + i + ",v" + i + ",Int16,NONE,0,1").ToArray();
             using (var plc = new FakePlc())
@@ -186,8 +187,12 @@ namespace OBDAFEN.MitsubishiPlc.Tests
                     host.Client.LoadSettings();
                     Assert.True(host.Client.Start());
                     var work = Harness.Get<System.Threading.Thread>(host.Client, "_tdWork");
-                    for (int i = 0; i < 20; i++)
+                    var watch = System.Diagnostics.Stopwatch.StartNew();
+                    while (watch.ElapsedMilliseconds < 2000)
+                    {
                         host.Client.LoadSettings();
+                        Application.DoEvents();
+                    }
                     Assert.True(work.IsAlive);
                     host.Client.Stop();
                     Assert.Equal(0, changes);

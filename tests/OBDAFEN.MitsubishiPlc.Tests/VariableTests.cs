@@ -50,6 +50,9 @@ namespace OBDAFEN.MitsubishiPlc.Tests
             ((short[])copy.rawValue)[0] = 9;
             Assert.Equal("9,2", v.Value);
             Assert.False(v.Equals(clone));
+            // A value of another type is unequal, even the empty one that a read of size 0 gives.
+            var empty = new Variable("D,0,E,Int16,NONE,0,0") { rawValue = new short[0] };
+            Assert.False(empty.Equals(new Variable("D,0,T,String,ASCII,0,10,abc")));
         }
 
         [Fact]
