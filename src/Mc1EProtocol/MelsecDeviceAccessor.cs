@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Net.Sockets;
-using System.Runtime;
-using System.Windows.Forms;
 using OBDAFEN.PubVarFuncs;
 using OBDAFEN.MitsubishiPlc;
 using McRequestModel;
@@ -53,8 +50,7 @@ namespace Mc1EProtocol
         public int SendBitWrite(DeviceCode deviceCode, int deviceNumber, bool[] values)
         {
             int code = (int)deviceCode;
-            int number = deviceNumber;
-            List<byte> request = new List<byte>(8) { (byte)number, (byte)(number >> 8), (byte)(number >> 16), (byte)(number >> 24), (byte)code, (byte)(code >> 8), (byte)values.Length, (byte)0 };
+            List<byte> request = new List<byte>(8) { (byte)deviceNumber, (byte)(deviceNumber >> 8), (byte)(deviceNumber >> 16), (byte)(deviceNumber >> 24), (byte)code, (byte)(code >> 8), (byte)values.Length, 0 };
             byte packed = 0;
             int index = 0;
             // Bits are packed two per byte. An even index goes in the high nibble and an odd index
@@ -102,10 +98,9 @@ namespace Mc1EProtocol
         {
             values = new bool[count];
             int code = (int)deviceCode;
-            int number = deviceNumber;
             // The count is sent as a single byte, so only counts up to 255 reach the device
             // unchanged.
-            List<byte> request = new List<byte>(6) { (byte)number, (byte)(number >> 8), (byte)(number >> 16), (byte)(number >> 24), (byte)code, (byte)(code >> 8), (byte)count, (byte)0 };
+            List<byte> request = new List<byte>(6) { (byte)deviceNumber, (byte)(deviceNumber >> 8), (byte)(deviceNumber >> 16), (byte)(deviceNumber >> 24), (byte)code, (byte)(code >> 8), (byte)count, 0 };
             byte[] frame = RequestContext.BuildRequest(0, request.ToArray());
             byte[] response = SendAndValidate(frame);
             byte endCode = RequestContext.ParseResponse(response);
@@ -245,12 +240,11 @@ namespace Mc1EProtocol
         public int WriteBytesCore(DeviceCode deviceCode, int deviceNumber, byte[] data)
         {
             int code = (int)deviceCode;
-            int number = deviceNumber;
             int wordCount = (data.Length + 1) >> 1;
-            List<byte> request = new List<byte>(8) { (byte)number, (byte)(number >> 8), (byte)(number >> 16), (byte)(number >> 24), (byte)code, (byte)(code >> 8), (byte)wordCount, (byte)0 };
+            List<byte> request = new List<byte>(8) { (byte)deviceNumber, (byte)(deviceNumber >> 8), (byte)(deviceNumber >> 16), (byte)(deviceNumber >> 24), (byte)code, (byte)(code >> 8), (byte)wordCount, 0 };
             request.AddRange(data);
             if (data.Length % 2 == 1)
-                request.Add((byte)0);
+                request.Add(0);
             // Sub-header 3 marks a word write.
             byte[] frame = RequestContext.BuildRequest(3, request.ToArray());
             byte[] response = SendAndValidate(frame);
@@ -372,9 +366,8 @@ namespace Mc1EProtocol
         public int ReadWordsCore(DeviceCode deviceCode, int deviceNumber, int byteCount, out byte[] data)
         {
             int code = (int)deviceCode;
-            int number = deviceNumber;
             int wordCount = (byteCount + 1) >> 1;
-            List<byte> request = new List<byte>(8) { (byte)number, (byte)(number >> 8), (byte)(number >> 16), (byte)(number >> 24), (byte)code, (byte)(code >> 8), (byte)wordCount, (byte)0 };
+            List<byte> request = new List<byte>(8) { (byte)deviceNumber, (byte)(deviceNumber >> 8), (byte)(deviceNumber >> 16), (byte)(deviceNumber >> 24), (byte)code, (byte)(code >> 8), (byte)wordCount, 0 };
             // Sub-header 1 marks a word read.
             byte[] frame = RequestContext.BuildRequest(1, request.ToArray());
             byte[] response = SendAndValidate(frame);
@@ -475,4 +468,4 @@ namespace Mc1EProtocol
         }
     }
 
-}//end namespace
+}

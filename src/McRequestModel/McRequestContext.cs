@@ -5,7 +5,7 @@ using OBDAFEN.MitsubishiPlc;
 
 namespace McRequestModel
 {
-    // this class is responsible for building the vas and converting back to a response for consumption.
+    // this class is responsible for building the request frames and converting the replies back for consumption.
     internal class McRequestContext
     {
         private McFrame Frame { get; set; }
