@@ -8,36 +8,35 @@ namespace Mc3EProtocol
 	internal partial class MelsecMcClient
 	{
 		/// <summary>
-		/// Frame is set before the codec because the codec is built from GetFrame(); swapping the
-		/// two lines would hand the codec the field's default frame instead of MC3E.
+		/// Frame is set before the codec because the codec is built from Frame; swapping the
+		/// two lines would hand the codec the property's default frame instead of MC3E.
 		/// </summary>
 		public MelsecMcClient(vmMelsecClient client)
 		{
 			this.client = client;
-			this.SetFrame(McFrame.MC3E);
-			this.SetCodec(new McFrameCodec(this.GetFrame()));
+			this.Frame = McFrame.MC3E;
+			this.Codec = new McFrameCodec(this.Frame);
 		}
 
 		public int WriteBits(string address, bool[] values)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
 			return this.WriteBitsByCode(devicecode, devicepoint, values);
 		}
 
-		public int WriteBitsByCode(MelsecMcClient.DeviceCode code, int point, bool[] values)
+		public int WriteBitsByCode(DeviceCode code, int point, bool[] values)
 		{
 			int codeValue = (int)code;
-			int startPoint = point;
 			// Header layout: the start point takes 3 bytes, low byte first, so only points up to
 			// 0xFFFFFF survive. Then one byte of device code, then the point count as 2 bytes, so
 			// only its low 16 bits are sent.
 			List<byte> payload = new List<byte>(6)
 			{
-				(byte)startPoint,
-				(byte)(startPoint >> 8),
-				(byte)(startPoint >> 16),
+				(byte)point,
+				(byte)(point >> 8),
+				(byte)(point >> 16),
 				(byte)codeValue,
 				(byte)values.Length,
 				(byte)(values.Length >> 8)
@@ -70,9 +69,9 @@ namespace Mc3EProtocol
 			}
 			// Same command value as WriteBytesByCode. Only the second argument differs (1 here, 0
 			// there), matching the nibble-packed data.
-			byte[] byteSend = this.GetCodec().BuildRequest(5121, 1, payload.ToArray());
+			byte[] byteSend = this.Codec.BuildRequest(5121, 1, payload.ToArray());
 			byte[] message = this.SendAndCheck(byteSend);
-			int result = this.GetCodec().ParseResponse(message);
+			int result = this.Codec.ParseResponse(message);
 			return result;
 		}
 
@@ -81,30 +80,29 @@ namespace Mc3EProtocol
 		/// </summary>
 		public int ReadBits(string address, byte count, out bool[] values)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
 			return this.ReadBitsByCode(devicecode, devicepoint, count, out values);
 		}
 
-		public int ReadBitsByCode(MelsecMcClient.DeviceCode code, int point, int count, out bool[] values)
+		public int ReadBitsByCode(DeviceCode code, int point, int count, out bool[] values)
 		{
 			values = new bool[count];
 			int codeValue = (int)code;
-			int startPoint = point;
 			List<byte> payload = new List<byte>(6)
 			{
-				(byte)startPoint,
-				(byte)(startPoint >> 8),
-				(byte)(startPoint >> 16),
+				(byte)point,
+				(byte)(point >> 8),
+				(byte)(point >> 16),
 				(byte)codeValue,
 				(byte)count,
 				(byte)(count >> 8)
 			};
-			byte[] byteSend = this.GetCodec().BuildRequest(1025, 1, payload.ToArray());
+			byte[] byteSend = this.Codec.BuildRequest(1025, 1, payload.ToArray());
 			byte[] message = this.SendAndCheck(byteSend);
-			int result = this.GetCodec().ParseResponse(message);
-			byte[] data = this.GetCodec().GetResponseBuffer();
+			int result = this.Codec.ParseResponse(message);
+			byte[] data = this.Codec.GetResponseBuffer();
 			if (data != null && data.Length != 0)
 			{
 				// Unpacks the same nibble layout that WriteBitsByCode builds. It assumes the
@@ -127,9 +125,9 @@ namespace Mc3EProtocol
 
 		public int WriteWords(string address, ushort[] values)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
 			byte[] data = new byte[values.Length * 2];
 			int i = 0;
 			int offset = 0;
@@ -145,9 +143,9 @@ namespace Mc3EProtocol
 
 		public int WriteInt16s(string address, short[] values)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
 			byte[] data = new byte[values.Length * 2];
 			int i = 0;
 			int offset = 0;
@@ -162,9 +160,9 @@ namespace Mc3EProtocol
 
 		public int WriteUInt32s(string address, uint[] values)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
 			byte[] data = new byte[values.Length * 4];
 			int i = 0;
 			int offset = 0;
@@ -181,9 +179,9 @@ namespace Mc3EProtocol
 
 		public int WriteInt32s(string address, int[] values)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
 			byte[] data = new byte[values.Length * 4];
 			int i = 0;
 			int offset = 0;
@@ -200,9 +198,9 @@ namespace Mc3EProtocol
 
 		public int WriteFloats(string address, float[] values)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
 			byte[] data = new byte[values.Length * 4];
 			int i = 0;
 			int offset = 0;
@@ -221,9 +219,9 @@ namespace Mc3EProtocol
 
 		public int WriteDoubles(string address, double[] values)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
 			byte[] data = new byte[values.Length * 8];
 			int i = 0;
 			int offset = 0;
@@ -244,33 +242,32 @@ namespace Mc3EProtocol
 		/// </summary>
 		public int WriteString(string address, string text, bool ascii)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
-			byte[] @bytes;
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
+			byte[] bytes;
 			if (ascii)
 			{
-				@bytes = System.Text.Encoding.ASCII.GetBytes(text);
+				bytes = System.Text.Encoding.ASCII.GetBytes(text);
 			}
 			else
 			{
-				@bytes = System.Text.Encoding.Unicode.GetBytes(text);
+				bytes = System.Text.Encoding.Unicode.GetBytes(text);
 			}
-			return this.WriteBytesByCode(devicecode, devicepoint, @bytes);
+			return this.WriteBytesByCode(devicecode, devicepoint, bytes);
 		}
 
-		public int WriteBytesByCode(MelsecMcClient.DeviceCode code, int point, byte[] data)
+		public int WriteBytesByCode(DeviceCode code, int point, byte[] data)
 		{
 			int codeValue = (int)code;
-			int startPoint = point;
 			// Rounds up to whole 16-bit words: 5 data bytes give 3 words, and one zero byte is
 			// appended below so the payload matches the word count.
 			int wordCount = data.Length + 1 >> 1;
 			List<byte> payload = new List<byte>(6)
 			{
-				(byte)startPoint,
-				(byte)(startPoint >> 8),
-				(byte)(startPoint >> 16),
+				(byte)point,
+				(byte)(point >> 8),
+				(byte)(point >> 16),
 				(byte)codeValue,
 				(byte)wordCount,
 				(byte)(wordCount >> 8)
@@ -280,100 +277,100 @@ namespace Mc3EProtocol
 			{
 				payload.Add(0);
 			}
-			byte[] byteSend = this.GetCodec().BuildRequest(5121, 0, payload.ToArray());
+			byte[] byteSend = this.Codec.BuildRequest(5121, 0, payload.ToArray());
 			byte[] message = this.SendAndCheck(byteSend);
-			int result = this.GetCodec().ParseResponse(message);
+			int result = this.Codec.ParseResponse(message);
 			return result;
 		}
 
 		public int ReadWords(string address, int count, out ushort[] values)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
-			byte[] @bytes;
-			int result = this.ReadBytesByCode(devicecode, devicepoint, count * 2, out @bytes);
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
+			byte[] bytes;
+			int result = this.ReadBytesByCode(devicecode, devicepoint, count * 2, out bytes);
 			values = new ushort[count];
 			for (int i = 0; i < count; i++)
 			{
-				// Reads from @bytes are always in range, because ReadBytesByCode returns exactly
+				// Reads from bytes are always in range, because ReadBytesByCode returns exactly
 				// count*2 bytes. On a nonzero result every value is 0.
-				values[i] = ((result == 0) ? BitConverter.ToUInt16(@bytes, i * 2) : (ushort)0);
+				values[i] = ((result == 0) ? BitConverter.ToUInt16(bytes, i * 2) : (ushort)0);
 			}
 			return result;
 		}
 
 		public int ReadInt16s(string address, int count, out short[] values)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
-			byte[] @bytes;
-			int result = this.ReadBytesByCode(devicecode, devicepoint, count * 2, out @bytes);
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
+			byte[] bytes;
+			int result = this.ReadBytesByCode(devicecode, devicepoint, count * 2, out bytes);
 			values = new short[count];
 			for (int i = 0; i < count; i++)
 			{
-				values[i] = ((result == 0) ? BitConverter.ToInt16(@bytes, i * 2) : (short)0);
+				values[i] = ((result == 0) ? BitConverter.ToInt16(bytes, i * 2) : (short)0);
 			}
 			return result;
 		}
 
 		public int ReadUInt32s(string address, int count, out uint[] values)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
-			byte[] @bytes;
-			int result = this.ReadBytesByCode(devicecode, devicepoint, count * 4, out @bytes);
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
+			byte[] bytes;
+			int result = this.ReadBytesByCode(devicecode, devicepoint, count * 4, out bytes);
 			values = new uint[count];
 			for (int i = 0; i < count; i++)
 			{
-				values[i] = ((result == 0) ? BitConverter.ToUInt32(@bytes, i * 4) : 0U);
+				values[i] = ((result == 0) ? BitConverter.ToUInt32(bytes, i * 4) : 0U);
 			}
 			return result;
 		}
 
 		public int ReadInt32s(string address, int count, out int[] values)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
-			byte[] @bytes;
-			int result = this.ReadBytesByCode(devicecode, devicepoint, count * 4, out @bytes);
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
+			byte[] bytes;
+			int result = this.ReadBytesByCode(devicecode, devicepoint, count * 4, out bytes);
 			values = new int[count];
 			for (int i = 0; i < count; i++)
 			{
-				values[i] = ((result == 0) ? BitConverter.ToInt32(@bytes, i * 4) : 0);
+				values[i] = ((result == 0) ? BitConverter.ToInt32(bytes, i * 4) : 0);
 			}
 			return result;
 		}
 
 		public int ReadFloats(string address, int count, out float[] values)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
-			byte[] @bytes;
-			int result = this.ReadBytesByCode(devicecode, devicepoint, count * 4, out @bytes);
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
+			byte[] bytes;
+			int result = this.ReadBytesByCode(devicecode, devicepoint, count * 4, out bytes);
 			values = new float[count];
 			for (int i = 0; i < count; i++)
 			{
-				values[i] = ((result == 0) ? BitConverter.ToSingle(@bytes, i * 4) : 0f);
+				values[i] = ((result == 0) ? BitConverter.ToSingle(bytes, i * 4) : 0f);
 			}
 			return result;
 		}
 
 		public int ReadDoubles(string address, int count, out double[] values)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
-			byte[] @bytes;
-			int result = this.ReadBytesByCode(devicecode, devicepoint, count * 8, out @bytes);
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
+			byte[] bytes;
+			int result = this.ReadBytesByCode(devicecode, devicepoint, count * 8, out bytes);
 			values = new double[count];
 			for (int i = 0; i < count; i++)
 			{
-				values[i] = ((result == 0) ? BitConverter.ToDouble(@bytes, i * 8) : 0.0);
+				values[i] = ((result == 0) ? BitConverter.ToDouble(bytes, i * 8) : 0.0);
 			}
 			return result;
 		}
@@ -385,17 +382,17 @@ namespace Mc3EProtocol
 		/// </summary>
 		public int ReadString(string address, int length, out string text, bool ascii)
 		{
-			MelsecMcClient.DeviceCode devicecode;
+			DeviceCode devicecode;
 			int devicepoint;
-			MelsecMcClient.ParseDeviceAddress(address, out devicecode, out devicepoint);
-			byte[] @bytes;
+			ParseDeviceAddress(address, out devicecode, out devicepoint);
+			byte[] bytes;
 			int result;
 			if (ascii)
 			{
-				result = this.ReadBytesByCode(devicecode, devicepoint, length, out @bytes);
+				result = this.ReadBytesByCode(devicecode, devicepoint, length, out bytes);
 				if (result == 0)
 				{
-					text = System.Text.Encoding.ASCII.GetString(@bytes);
+					text = System.Text.Encoding.ASCII.GetString(bytes);
 				}
 				else
 				{
@@ -404,10 +401,10 @@ namespace Mc3EProtocol
 			}
 			else
 			{
-				result = this.ReadBytesByCode(devicecode, devicepoint, length * 2, out @bytes);
+				result = this.ReadBytesByCode(devicecode, devicepoint, length * 2, out bytes);
 				if (result == 0)
 				{
-					text = System.Text.Encoding.Unicode.GetString(@bytes);
+					text = System.Text.Encoding.Unicode.GetString(bytes);
 				}
 				else
 				{
@@ -417,39 +414,36 @@ namespace Mc3EProtocol
 			return result;
 		}
 
-		public int ReadBytesByCode(MelsecMcClient.DeviceCode code, int point, int length, out byte[] data)
+		public int ReadBytesByCode(DeviceCode code, int point, int length, out byte[] data)
 		{
 			int codeValue = (int)code;
-			int startPoint = point;
 			// The typed readers pass a byte length (count*2, count*4 or count*8); the count field of
 			// a word-unit read takes whole 16-bit words, so 5 bytes ask for 3 words.
 			int wordCount = length + 1 >> 1;
 			List<byte> payload = new List<byte>(6)
 			{
-				(byte)startPoint,
-				(byte)(startPoint >> 8),
-				(byte)(startPoint >> 16),
+				(byte)point,
+				(byte)(point >> 8),
+				(byte)(point >> 16),
 				(byte)codeValue,
 				(byte)wordCount,
 				(byte)(wordCount >> 8)
 			};
-			byte[] byteSend = this.GetCodec().BuildRequest(1025, 0, payload.ToArray());
+			byte[] byteSend = this.Codec.BuildRequest(1025, 0, payload.ToArray());
 			byte[] message = this.SendAndCheck(byteSend);
-			int byteCount;
-			int result = this.GetCodec().ParseResponse(message);
+			int result = this.Codec.ParseResponse(message);
 			// data is always exactly length bytes. A shorter response leaves the remaining bytes
 			// zero, and a longer one is cut to length.
-			byteCount = length;
-			data = new byte[byteCount];
-			if (this.GetCodec().GetResponseBuffer() != null && this.GetCodec().GetResponseBuffer().Length != 0)
+			data = new byte[length];
+			if (this.Codec.GetResponseBuffer() != null && this.Codec.GetResponseBuffer().Length != 0)
 			{
-				for (int i = 0; i < byteCount; i++)
+				for (int i = 0; i < length; i++)
 				{
-					if (i >= this.GetCodec().GetResponseBuffer().Length)
+					if (i >= this.Codec.GetResponseBuffer().Length)
 					{
 						break;
 					}
-					data[i] = this.GetCodec().GetResponseBuffer()[i];
+					data[i] = this.Codec.GetResponseBuffer()[i];
 				}
 			}
 			return result;
@@ -459,59 +453,59 @@ namespace Mc3EProtocol
 		/// Exact, case-sensitive comparison where the first match wins. Any name not listed maps to
 		/// DeviceCode.Max instead of throwing.
 		/// </summary>
-		public static MelsecMcClient.DeviceCode ParseDeviceCode(string name)
+		public static DeviceCode ParseDeviceCode(string name)
 		{
-			if (name == StringResources.Decoder.Get(0)) return MelsecMcClient.DeviceCode.M;
-			if (name == StringResources.Decoder.Get(144)) return MelsecMcClient.DeviceCode.SM;
-			if (name == StringResources.Decoder.Get(152)) return MelsecMcClient.DeviceCode.L;
-			if (name == StringResources.Decoder.Get(158)) return MelsecMcClient.DeviceCode.F;
-			if (name == StringResources.Decoder.Get(164)) return MelsecMcClient.DeviceCode.V;
-			if (name == StringResources.Decoder.Get(6)) return MelsecMcClient.DeviceCode.S;
-			if (name == StringResources.Decoder.Get(12)) return MelsecMcClient.DeviceCode.X;
-			if (name == StringResources.Decoder.Get(18)) return MelsecMcClient.DeviceCode.Y;
-			if (name == StringResources.Decoder.Get(170)) return MelsecMcClient.DeviceCode.B;
-			if (name == StringResources.Decoder.Get(176)) return MelsecMcClient.DeviceCode.SB;
-			if (name == StringResources.Decoder.Get(184)) return MelsecMcClient.DeviceCode.DX;
-			if (name == StringResources.Decoder.Get(192)) return MelsecMcClient.DeviceCode.DY;
-			if (name == StringResources.Decoder.Get(24)) return MelsecMcClient.DeviceCode.D;
-			if (name == StringResources.Decoder.Get(200)) return MelsecMcClient.DeviceCode.SD;
-			if (name == StringResources.Decoder.Get(30)) return MelsecMcClient.DeviceCode.R;
-			if (name == StringResources.Decoder.Get(208)) return MelsecMcClient.DeviceCode.ZR;
-			if (name == StringResources.Decoder.Get(216)) return MelsecMcClient.DeviceCode.W;
-			if (name == StringResources.Decoder.Get(222)) return MelsecMcClient.DeviceCode.SW;
-			if (name == StringResources.Decoder.Get(230)) return MelsecMcClient.DeviceCode.TC;
-			if (name == StringResources.Decoder.Get(36)) return MelsecMcClient.DeviceCode.TS;
-			if (name == StringResources.Decoder.Get(44)) return MelsecMcClient.DeviceCode.TN;
-			if (name == StringResources.Decoder.Get(238)) return MelsecMcClient.DeviceCode.CC;
-			if (name == StringResources.Decoder.Get(52)) return MelsecMcClient.DeviceCode.CS;
-			if (name == StringResources.Decoder.Get(60)) return MelsecMcClient.DeviceCode.CN;
-			if (name == StringResources.Decoder.Get(246)) return MelsecMcClient.DeviceCode.SC;
-			if (name == StringResources.Decoder.Get(254)) return MelsecMcClient.DeviceCode.SS;
-			if (name == StringResources.Decoder.Get(262)) return MelsecMcClient.DeviceCode.SN;
-			if (name == StringResources.Decoder.Get(270)) return MelsecMcClient.DeviceCode.Z;
-			if (name == StringResources.Decoder.Get(276)) return MelsecMcClient.DeviceCode.TT;
-			if (name == StringResources.Decoder.Get(284)) return MelsecMcClient.DeviceCode.TM;
-			if (name == StringResources.Decoder.Get(292)) return MelsecMcClient.DeviceCode.CT;
-			if (name == StringResources.Decoder.Get(300)) return MelsecMcClient.DeviceCode.CM;
-			if (name == StringResources.Decoder.Get(308)) return MelsecMcClient.DeviceCode.A;
-			return MelsecMcClient.DeviceCode.Max;
+			if (name == StringResources.Decoder.Get(0)) return DeviceCode.M;
+			if (name == StringResources.Decoder.Get(144)) return DeviceCode.SM;
+			if (name == StringResources.Decoder.Get(152)) return DeviceCode.L;
+			if (name == StringResources.Decoder.Get(158)) return DeviceCode.F;
+			if (name == StringResources.Decoder.Get(164)) return DeviceCode.V;
+			if (name == StringResources.Decoder.Get(6)) return DeviceCode.S;
+			if (name == StringResources.Decoder.Get(12)) return DeviceCode.X;
+			if (name == StringResources.Decoder.Get(18)) return DeviceCode.Y;
+			if (name == StringResources.Decoder.Get(170)) return DeviceCode.B;
+			if (name == StringResources.Decoder.Get(176)) return DeviceCode.SB;
+			if (name == StringResources.Decoder.Get(184)) return DeviceCode.DX;
+			if (name == StringResources.Decoder.Get(192)) return DeviceCode.DY;
+			if (name == StringResources.Decoder.Get(24)) return DeviceCode.D;
+			if (name == StringResources.Decoder.Get(200)) return DeviceCode.SD;
+			if (name == StringResources.Decoder.Get(30)) return DeviceCode.R;
+			if (name == StringResources.Decoder.Get(208)) return DeviceCode.ZR;
+			if (name == StringResources.Decoder.Get(216)) return DeviceCode.W;
+			if (name == StringResources.Decoder.Get(222)) return DeviceCode.SW;
+			if (name == StringResources.Decoder.Get(230)) return DeviceCode.TC;
+			if (name == StringResources.Decoder.Get(36)) return DeviceCode.TS;
+			if (name == StringResources.Decoder.Get(44)) return DeviceCode.TN;
+			if (name == StringResources.Decoder.Get(238)) return DeviceCode.CC;
+			if (name == StringResources.Decoder.Get(52)) return DeviceCode.CS;
+			if (name == StringResources.Decoder.Get(60)) return DeviceCode.CN;
+			if (name == StringResources.Decoder.Get(246)) return DeviceCode.SC;
+			if (name == StringResources.Decoder.Get(254)) return DeviceCode.SS;
+			if (name == StringResources.Decoder.Get(262)) return DeviceCode.SN;
+			if (name == StringResources.Decoder.Get(270)) return DeviceCode.Z;
+			if (name == StringResources.Decoder.Get(276)) return DeviceCode.TT;
+			if (name == StringResources.Decoder.Get(284)) return DeviceCode.TM;
+			if (name == StringResources.Decoder.Get(292)) return DeviceCode.CT;
+			if (name == StringResources.Decoder.Get(300)) return DeviceCode.CM;
+			if (name == StringResources.Decoder.Get(308)) return DeviceCode.A;
+			return DeviceCode.Max;
 		}
 
-		public static bool IsWordDevice(MelsecMcClient.DeviceCode code)
+		public static bool IsWordDevice(DeviceCode code)
 		{
-			return code == MelsecMcClient.DeviceCode.D || code == MelsecMcClient.DeviceCode.SD || code == MelsecMcClient.DeviceCode.Z || code == MelsecMcClient.DeviceCode.ZR || code == MelsecMcClient.DeviceCode.R || code == MelsecMcClient.DeviceCode.W;
+			return code == DeviceCode.D || code == DeviceCode.SD || code == DeviceCode.Z || code == DeviceCode.ZR || code == DeviceCode.R || code == DeviceCode.W;
 		}
 
 		/// <summary>
 		/// Codes listed here get their point number parsed as hexadecimal in ParseDeviceAddress.
 		/// All other codes are parsed as decimal.
 		/// </summary>
-		public static bool IsBitDevice(MelsecMcClient.DeviceCode code)
+		public static bool IsBitDevice(DeviceCode code)
 		{
-			return code == MelsecMcClient.DeviceCode.X || code == MelsecMcClient.DeviceCode.Y || code == MelsecMcClient.DeviceCode.B || code == MelsecMcClient.DeviceCode.W;
+			return code == DeviceCode.X || code == DeviceCode.Y || code == DeviceCode.B || code == DeviceCode.W;
 		}
 
-		public static void ParseDeviceAddress(string address, out MelsecMcClient.DeviceCode devicecode, out int devicepoint)
+		public static void ParseDeviceAddress(string address, out DeviceCode devicecode, out int devicepoint)
 		{
 			// Upper-casing first lets lower-case addresses match the prefix strings. An empty
 			// address throws from Substring, and every two-letter branch below needs at least two
@@ -571,8 +565,8 @@ namespace Mc3EProtocol
 			// The point text is parsed as hexadecimal for bit devices and as decimal otherwise.
 			// "10" gives 16 in hex and 10 in decimal, and "1F" only parses as hex (31). Bad digits
 			// throw FormatException from Convert.
-			devicecode = MelsecMcClient.ParseDeviceCode(name);
-			devicepoint = (MelsecMcClient.IsBitDevice(devicecode) ? Convert.ToInt32(number, 16) : Convert.ToInt32(number));
+			devicecode = ParseDeviceCode(name);
+			devicepoint = (IsBitDevice(devicecode) ? Convert.ToInt32(number, 16) : Convert.ToInt32(number));
 		}
 
 		protected byte[] SendFrame(byte[] frame)
@@ -588,48 +582,19 @@ namespace Mc3EProtocol
 		private byte[] SendAndCheck(byte[] frame)
 		{
 			byte[] response = this.SendFrame(frame);
-			byte[] result;
-			if (response.Length == 0)
+			if (response.Length != 0 && !this.Codec.IsResponseComplete(response))
 			{
-				result = response;
+				// The message ends with the whole incomplete response as hex, so the raw reply
+				// can be inspected.
+				this.client.ErrMsg = StringResources.Decoder.Get(114) + OBDAFEN.PubVarFuncs.vmPubVarFuncs.BytesToHexString(response, true);
 			}
-			else
-			{
-				if (!this.GetCodec().IsResponseComplete(response))
-				{
-					// The message ends with the whole incomplete response as hex, so the raw reply
-					// can be inspected.
-					this.client.ErrMsg = StringResources.Decoder.Get(114) + OBDAFEN.PubVarFuncs.vmPubVarFuncs.BytesToHexString(response, true);
-				}
-				result = response;
-			}
-			return result;
+			return response;
 		}
 
 		private vmMelsecClient client;
 
-		private McFrame frame;
+		public McFrame Frame { get; set; }
 
-		private McFrameCodec codec;
-
-		public McFrame GetFrame()
-		{
-			return this.frame;
-		}
-
-		public void SetFrame(McFrame value)
-		{
-			this.frame = value;
-		}
-
-		private McFrameCodec GetCodec()
-		{
-			return this.codec;
-		}
-
-		private void SetCodec(McFrameCodec value)
-		{
-			this.codec = value;
-		}
+		private McFrameCodec Codec { get; set; }
 	}
 }
