@@ -1,8 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using System.Diagnostics;
-using System.Runtime.CompilerServices;
 
 namespace OBDAFEN.MitsubishiPlc
 {
@@ -21,86 +19,59 @@ namespace OBDAFEN.MitsubishiPlc
         public enum DataType { Bit = 0, Byte, Int16, UInt16, Int32, UInt32, Float, Double, String, Unknown }
         public enum StringFormat { NONE = 0, UNICODE, ASCII}
         public enum AccessRight { ReadOnly = 0, Writable }
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private string m_errMsg;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private string m_name;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private string m_desc;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private string m_device;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private DataType m_type;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private int m_startAddr;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private byte m_bitAddr;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private StringFormat m_strType;
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private int m_size;
 
         public string ErrMsg
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return m_errMsg; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { m_errMsg = value; }
         }
         public string Name
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return m_name; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { m_name = value; }
         }
         public string Desc
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return m_desc; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { m_desc = value; }
         }
         public string Device
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return m_device; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { m_device = value; }
         }
         public DataType Type
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return m_type; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { m_type = value; }
         }
         public int StartAddr
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return m_startAddr; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { m_startAddr = value; }
         }
         public byte BitAddr
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return m_bitAddr; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { m_bitAddr = value; }
         }
         public StringFormat StringType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return m_strType; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { m_strType = value; }
         }
         public int Size
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return m_size; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { m_size = value; }
         }
 
@@ -111,7 +82,6 @@ namespace OBDAFEN.MitsubishiPlc
 
         public string Value
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 string msg = "";
@@ -235,7 +205,6 @@ namespace OBDAFEN.MitsubishiPlc
                 // For {1, -2} this gives "1,-2".
                 return msg.Length > 0 ? msg.Substring(1) : "";
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 // ErrMsg is cleared first so an earlier failure is not reported again. rawValue is
@@ -247,7 +216,6 @@ namespace OBDAFEN.MitsubishiPlc
                     ErrMsg = Name + ": " + ErrMsg;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool Equals(object var)
         {
             if (ReferenceEquals(this, var))
@@ -358,7 +326,6 @@ namespace OBDAFEN.MitsubishiPlc
             }
             return false;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Variable(string value)
         {
             rawValue = null;
@@ -396,7 +363,6 @@ namespace OBDAFEN.MitsubishiPlc
             if (values.Length > 7 && values[7].Length > 0)
                 Value = values[7];
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Variable(Variable var)
         {
             rawValue = null;
@@ -418,7 +384,6 @@ namespace OBDAFEN.MitsubishiPlc
             // it instead.
             rawValue = var.rawValue;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Variable Clone()
         {
             // MemberwiseClone copies every field, including flags, remark, sequence and ErrMsg.
@@ -430,7 +395,6 @@ namespace OBDAFEN.MitsubishiPlc
                 copy.rawValue = arr.Clone();
             return copy;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override string ToString()
         {
             // The fields come out in the order the constructor reads them. An array Value adds its
@@ -443,7 +407,6 @@ namespace OBDAFEN.MitsubishiPlc
         /// Gives the byte count for the tag's type and element count. For String it uses the stored
         /// text when there is one.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int SizeInBytes()
         {
             // Unknown, and any other value without a case, keeps this 1.
@@ -486,7 +449,6 @@ namespace OBDAFEN.MitsubishiPlc
             }
             return byteSize;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal object ParseValue(string v)
         {
             object value = null;
