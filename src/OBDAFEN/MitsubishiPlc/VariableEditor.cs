@@ -91,7 +91,7 @@ namespace OBDAFEN.MitsubishiPlc
             stringFormatEditor.Control.DropDownStyle = ComboBoxStyle.DropDownList;
         }
 
-        private void VariableEditor_Load(object e, System.EventArgs o)
+        private void VariableEditor_Load(object sender, System.EventArgs e)
         {
             // The header must exist before data rows are appended, so the first variable lands at
             // row 1.
@@ -220,7 +220,7 @@ namespace OBDAFEN.MitsubishiPlc
         }
 
 
-        private void addButton_Click(object e, System.EventArgs o)
+        private void addButton_Click(object sender, System.EventArgs e)
         {
             int row = grid.RowsCount;
             grid.Rows.Insert(row);
@@ -235,7 +235,7 @@ namespace OBDAFEN.MitsubishiPlc
             grid.Selection.FocusRow(row);
         }
 
-        private void deleteButton_Click(object e, System.EventArgs o)
+        private void deleteButton_Click(object sender, System.EventArgs e)
         {
             int[] indexes = grid.Selection.GetSelectionRegion().GetRowsIndex();
             RowInfo[] rows = new RowInfo[indexes.Length];
@@ -285,7 +285,7 @@ namespace OBDAFEN.MitsubishiPlc
             Modified = true;
         }
 
-        private void okButton_Click(object e, System.EventArgs o)
+        private void okButton_Click(object sender, System.EventArgs e)
         {
             // Rows are gathered apart first, so a refused confirm leaves the caller's dictionary
             // as it was.
@@ -348,7 +348,7 @@ namespace OBDAFEN.MitsubishiPlc
             Close();
         }
 
-        private void cancelButton_Click(object e, System.EventArgs o)
+        private void cancelButton_Click(object sender, System.EventArgs e)
         {
             DialogResult = DialogResult.Cancel;
             Close();
@@ -487,14 +487,14 @@ namespace OBDAFEN.MitsubishiPlc
         /// whatever the caret position. With text "6553", '5' gives 65535 and is kept, while '6'
         /// gives 65536 and is suppressed.
         /// </summary>
-        private void addressEditor_KeyPress(object e, System.Windows.Forms.KeyPressEventArgs o)
+        private void addressEditor_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
         {
             string s = addressEditor.Control.Text;
-            bool isNumber = Char.IsNumber(o.KeyChar);
+            bool isNumber = Char.IsNumber(e.KeyChar);
             if (isNumber)
-                isNumber = (Convert.ToInt32(s + o.KeyChar.ToString()) <= 65535);
+                isNumber = (Convert.ToInt32(s + e.KeyChar.ToString()) <= 65535);
 
-            o.Handled = !((o.KeyChar == (char)8 || isNumber));
+            e.Handled = !((e.KeyChar == (char)8 || isNumber));
         }
 
 
