@@ -97,7 +97,7 @@ namespace OBDAFEN.MitsubishiPlc.Tests
 
                 // The write is refused (no device address parses here), so it is tried, dropped
                 // after the fifth failure, and the value is not taken as written.
-                var queue = Harness.Get<List<Variable>>(c, "_arrChangedVariable_for_qiv_I_O");
+                var queue = Harness.Get<List<Variable>>(c, "_arrVariablesToWrite");
                 Assert.True(Harness.WaitFor(() => { lock (queue) return queue.Count == 0; }, 3000));
                 Assert.Equal("", c.Get("level"));
             }
@@ -114,7 +114,7 @@ namespace OBDAFEN.MitsubishiPlc.Tests
                 Harness.Pump(100);
                 Control panel = c.srcgrid.Parent;
                 Rectangle rect = Harness.Get<Rectangle>(c, "_rectExpandInfo");
-                Harness.Call(c, "btnExampleGraph_MouseClick", panel, new MouseEventArgs(MouseButtons.Left, 1, rect.X + 2, rect.Y + 2, 0));
+                Harness.Call(c, "splitContainer1_Panel1_MouseClick", panel, new MouseEventArgs(MouseButtons.Left, 1, rect.X + 2, rect.Y + 2, 0));
                 Harness.Pump(100);
 
                 Form window = c.srcgrid.FindForm();

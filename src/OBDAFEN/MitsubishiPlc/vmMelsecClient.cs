@@ -65,7 +65,7 @@ namespace OBDAFEN.MitsubishiPlc
         /// <summary>
         /// Guards _btsResponse between the receive callback and SendAndWaitResponse.
         /// </summary>
-        private object _syncStudyData;
+        private object _syncResponse;
         /// <summary>
         /// Reset before each send and set on each received packet.
         /// </summary>
@@ -112,22 +112,22 @@ namespace OBDAFEN.MitsubishiPlc
         private CancellationTokenSource _ctks_for_sock_state;
         /// <summary>
         /// Replaced on each successful Start. It exits when _ctks_for_sock_state is cancelled and
-        /// then sets _aev_for_qiv_I_O.
+        /// then sets _aev_for_thread_exit.
         /// </summary>
         private Thread _tdWork;
         private bool _autoRecover;
 
         //线路检测线程
-        private int _qiv_I_O_state_thread_time;
-        private CancellationTokenSource _ctks_for_qiv_I_O;
-        private Thread _tdStudyIOState;
+        private int _checkStateInterval;
+        private CancellationTokenSource _ctks_for_check_state;
+        private Thread _tdCheckState;
         /// <summary>
         /// Auto-reset and set by both threads on exit, so each WaitOne takes one exit signal.
         /// </summary>
-        private AutoResetEvent _aev_for_qiv_I_O;
+        private AutoResetEvent _aev_for_thread_exit;
 
         //等待写入PLC的变量
-        private List<Variable> _arrChangedVariable_for_qiv_I_O;
+        private List<Variable> _arrVariablesToWrite;
 
         private DockExtender _dockExtender;
         private IFloaty _tooltip;
@@ -425,11 +425,11 @@ namespace OBDAFEN.MitsubishiPlc
             set
             {
                 _cycleTime = value;
-                // The lower bound of 20 equals _iThreadInterval, so the work thread's cnt =
-                // _cycleTime / 20 is at least 1. The text box shows the value as given and its
-                // handler only requires > 0. Below 20 that makes cnt start at 0, so the table is
-                // read on every tick.
-                if (_cycleTime < 20) _cycleTime = 20;
+                // The lower bound is _iThreadInterval, so the work thread's cnt = _cycleTime /
+                // _iThreadInterval is at least 1. The text box shows the value as given and its
+                // handler only requires > 0. Below the bound that makes cnt start at 0, so the
+                // table is read on every tick.
+                if (_cycleTime < _iThreadInterval) _cycleTime = _iThreadInterval;
                 if (IsHandleCreated)
                     BeginInvoke(new Action(() => { txCycleTime.Text = value.ToString(); }));
             }
@@ -516,7 +516,7 @@ namespace OBDAFEN.MitsubishiPlc
             _controlUpdating = false;
             _dicVars = new Dictionary<string, Variable>();
             _errMsg = "";
-            _syncStudyData = new object();
+            _syncResponse = new object();
             _eventChangeDataArrived = new AutoResetEvent(false);
             _arrChangedVariable = new List<Variable>(200);
             _pingSender = new System.Net.NetworkInformation.Ping();
@@ -542,11 +542,11 @@ namespace OBDAFEN.MitsubishiPlc
 
             _ctks_for_sock_state = new CancellationTokenSource();
             _autoRecover = false;
-            _qiv_I_O_state_thread_time = 3000;
+            _checkStateInterval = 3000;
 
-            _ctks_for_qiv_I_O = new CancellationTokenSource();
-            _aev_for_qiv_I_O = new AutoResetEvent(false);
-            _arrChangedVariable_for_qiv_I_O = new List<Variable>(200);
+            _ctks_for_check_state = new CancellationTokenSource();
+            _aev_for_thread_exit = new AutoResetEvent(false);
+            _arrVariablesToWrite = new List<Variable>(200);
 
             _headerHoverController = new HeaderHoverController();
             _syncWriteLog = new object();
@@ -577,9 +577,9 @@ namespace OBDAFEN.MitsubishiPlc
                 {
                     // The check thread runs for the life of the control. Only _InternalStop and
                     // Dispose cancel it.
-                    _tdStudyIOState = new Thread(_qivCheckState);
-                    _tdStudyIOState.IsBackground = true;
-                    _tdStudyIOState.Start();
+                    _tdCheckState = new Thread(_CheckStateThread);
+                    _tdCheckState.IsBackground = true;
+                    _tdCheckState.Start();
                 }
 
                 _dockExtender = new DockExtender(this);
@@ -761,12 +761,12 @@ namespace OBDAFEN.MitsubishiPlc
                 this.ErrMsg = variable.ErrMsg;
                 return false;
             }
-            lock (_arrChangedVariable_for_qiv_I_O)
+            lock (_arrVariablesToWrite)
             {
                 // remark holds the pending text; the write pass turns it into a typed value with
                 // ParseValue.
                 variable.remark = data;
-                _arrChangedVariable_for_qiv_I_O.Add(variable);
+                _arrVariablesToWrite.Add(variable);
             }
             return true;
         }
@@ -774,24 +774,24 @@ namespace OBDAFEN.MitsubishiPlc
         /// <summary>
         /// 单独线程检查连接状态，如果无法连接，后台进行ping，由于线路原因，无法连接进行检测
         /// </summary>
-        private void _qivCheckState()
+        private void _CheckStateThread()
         {
             // currenttime is taken once, so the elapsed-time check only delays the first probe by
             // one period after the thread starts. The thread wakes every 50 ms so cancellation is
             // seen quickly. It acts every period / 50 ticks, e.g. 3000 / 50 = 60 ticks. A period
             // under 50 gives 0 ticks, so it acts on every wake.
             DateTime currenttime = DateTime.Now;
-            int cntcheck = _qiv_I_O_state_thread_time / 50;
+            int cntcheck = _checkStateInterval / 50;
             while (true)
             {
-                if (_ctks_for_qiv_I_O.Token.IsCancellationRequested) break;
+                if (_ctks_for_check_state.Token.IsCancellationRequested) break;
                 Thread.Sleep(50);
                 cntcheck--;
                 if (cntcheck > 0) continue;
-                cntcheck = _qiv_I_O_state_thread_time / 50;
+                cntcheck = _checkStateInterval / 50;
 
                 // With AutoRecover off the thread keeps running but does nothing.
-                if ((DateTime.Now - currenttime).TotalMilliseconds < _qiv_I_O_state_thread_time || !_autoRecover) continue;
+                if ((DateTime.Now - currenttime).TotalMilliseconds < _checkStateInterval || !_autoRecover) continue;
 
                 long timeused;
                 // A failed ping disconnects; a good ping with no connection reconnects. Start and
@@ -809,7 +809,7 @@ namespace OBDAFEN.MitsubishiPlc
             }
 
             // _InternalStop and Dispose wait for this signal before closing.
-            _aev_for_qiv_I_O.Set();
+            _aev_for_thread_exit.Set();
             Console.WriteLine("Exit check state of remote server");
         }
 
@@ -899,7 +899,7 @@ namespace OBDAFEN.MitsubishiPlc
                 return;
 
             byte[] bts = e.BtsReceived;
-            lock (_syncStudyData)
+            lock (_syncResponse)
             {
                 _btsResponse = bts;
             }
@@ -941,7 +941,7 @@ namespace OBDAFEN.MitsubishiPlc
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void _periodtick(object sender, EventArgs e)
+        private void IdleTimer_Tick(object sender, EventArgs e)
         {
             long lWaitForResponseTime = 0;
             if (!this.Ping(out lWaitForResponseTime))
@@ -1056,7 +1056,7 @@ namespace OBDAFEN.MitsubishiPlc
             _saveToLogFile = chkSaveToLogFile.Checked;
         }
 
-        private void txtAddr_TextChanged(object sender, EventArgs e)
+        private void txtIpAddr_TextChanged(object sender, EventArgs e)
         {
             _strIpAddr = txtIpAddr.Text;
         }
@@ -1100,7 +1100,7 @@ namespace OBDAFEN.MitsubishiPlc
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void button3_Click(object sender, EventArgs e)
+        private void btnWrite_Click(object sender, EventArgs e)
         {
             if (string.IsNullOrEmpty(_strSelectedVariableName) || string.IsNullOrEmpty(txtValue.Text))
                 return;
@@ -1148,7 +1148,7 @@ namespace OBDAFEN.MitsubishiPlc
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void textBox2_TextChanged(object sender, EventArgs e)
+        private void txCycleTime_TextChanged(object sender, EventArgs e)
         {
             int timeval = 0;
             // Invalid or non-positive text keeps the previous cycle time.
@@ -1183,7 +1183,7 @@ namespace OBDAFEN.MitsubishiPlc
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void editPLC_Click(object sender, EventArgs e)
+        private void btnEditVariables_Click(object sender, EventArgs e)
         {
             this.Cursor = Cursors.WaitCursor;
             // The lock makes a read pass already in progress finish before the dialog opens. The
@@ -1474,9 +1474,9 @@ namespace OBDAFEN.MitsubishiPlc
                 _enableLog = conf.GetBoolean("showcommu");
                 _maxLogShownLines = conf.GetInt("maxlogshowncontent");
                 _autoRecover = conf.GetBoolean("monitorconnection");
-                // Key "pingtimeout" holds the period of the _qivCheckState thread, not the
+                // Key "pingtimeout" holds the period of _CheckStateThread, not the
                 // PingTimeout property.
-                _qiv_I_O_state_thread_time = conf.GetInt("pingtimeout");
+                _checkStateInterval = conf.GetInt("pingtimeout");
                 _showTransContents = conf.GetBoolean("showcontenttransaction");
                 string protocol = conf.GetString("protocol");
                 // Accepts both the combo box text ("MC3E帧") and the enum name written by
@@ -1534,7 +1534,7 @@ namespace OBDAFEN.MitsubishiPlc
             conf.Set("logfilepath", _logFilePath);
             conf.Set("maxlogshowncontent", _maxLogShownLines);
             conf.Set("monitorconnection", _autoRecover);
-            conf.Set("pingtimeout", _qiv_I_O_state_thread_time);
+            conf.Set("pingtimeout", _checkStateInterval);
             conf.Set("showcontenttransaction", _showTransContents);
             // Saved as the enum name, which _LoadSettingsFromFile accepts. PingTimeout, WaitTime,
             // IdleTime, ConnRetries, Simulate and the hex display flag are not saved.
@@ -1576,7 +1576,7 @@ namespace OBDAFEN.MitsubishiPlc
             if (_tdWork != null && _tdWork.IsAlive)
             {
                 _ctks_for_sock_state.Cancel();
-                _aev_for_qiv_I_O.WaitOne();
+                _aev_for_thread_exit.WaitOne();
             }
             if (_tcpClient != null)
                 _tcpClient.Close();
@@ -1614,7 +1614,7 @@ namespace OBDAFEN.MitsubishiPlc
                 }
                 // Writes queued in an earlier session are dropped rather than sent on the new
                 // connection.
-                _arrChangedVariable_for_qiv_I_O.Clear();
+                _arrVariablesToWrite.Clear();
 
                 return true;
             }
@@ -1633,7 +1633,7 @@ namespace OBDAFEN.MitsubishiPlc
                 // The worker checks the token only between passes, so Stop can block for a full
                 // write and read pass. Each request can wait up to WaitTime.
                 _ctks_for_sock_state.Cancel();
-                _aev_for_qiv_I_O.WaitOne();
+                _aev_for_thread_exit.WaitOne();
             }
             _tdWork = null;
 
@@ -1654,15 +1654,15 @@ namespace OBDAFEN.MitsubishiPlc
             if (_tdWork != null && _tdWork.IsAlive)
             {
                 _ctks_for_sock_state.Cancel();
-                _aev_for_qiv_I_O.WaitOne();
+                _aev_for_thread_exit.WaitOne();
             }
 
             // Both threads signal the same auto-reset event when they exit, so each WaitOne takes
             // one of the two signals.
-            if (_tdStudyIOState != null && _tdStudyIOState.IsAlive)
+            if (_tdCheckState != null && _tdCheckState.IsAlive)
             {
-                _ctks_for_qiv_I_O.Cancel();
-                _aev_for_qiv_I_O.WaitOne();
+                _ctks_for_check_state.Cancel();
+                _aev_for_thread_exit.WaitOne();
             }
 
             if (!Simulate && _tcpClient != null)
@@ -1699,7 +1699,7 @@ namespace OBDAFEN.MitsubishiPlc
         /// <summary>
         /// 以MC1E帧写入等待写入的变量，并读回校验
         /// </summary>
-        private bool _ioCheckState()
+        private bool _ioWriteVariables()
         {
             // Drains the write queue filled by Set. Each entry is parsed from remark, written,
             // then read back with the same address and size. v.flags counts failed tries (a
@@ -1707,11 +1707,11 @@ namespace OBDAFEN.MitsubishiPlc
             // queued for the next 20 ms tick. On the fifth failure the error is reported and the
             // entry is dropped.
             int cntCheck = 0;
-            lock (_arrChangedVariable_for_qiv_I_O)
+            lock (_arrVariablesToWrite)
             {
-                for (int cnt = 0; cnt < _arrChangedVariable_for_qiv_I_O.Count(); cnt++)
+                for (int cnt = 0; cnt < _arrVariablesToWrite.Count(); cnt++)
                 {
-                    Variable v = _arrChangedVariable_for_qiv_I_O[cnt];
+                    Variable v = _arrVariablesToWrite[cnt];
                     if (v == null)
                         continue;
 
@@ -1879,7 +1879,7 @@ namespace OBDAFEN.MitsubishiPlc
                 }
                 // Keeps in the queue only the entries still failing; null and settled entries are
                 // removed. The list itself stays the same object, which Set locks.
-                _arrChangedVariable_for_qiv_I_O.RemoveAll(item => item == null || item.flags == 0);
+                _arrVariablesToWrite.RemoveAll(item => item == null || item.flags == 0);
             }
             // Reflects only the status code of the last call made in the pass.
             return cntCheck == 0;
@@ -1888,14 +1888,14 @@ namespace OBDAFEN.MitsubishiPlc
         /// <summary>
         /// 以MC3E帧写入等待写入的变量，并读回校验
         /// </summary>
-        private bool _extCheckState()
+        private bool _extWriteVariables()
         {
             int cntCheck = 0;
-            lock (_arrChangedVariable_for_qiv_I_O)
+            lock (_arrVariablesToWrite)
             {
-                for (int cnt = 0; cnt < _arrChangedVariable_for_qiv_I_O.Count(); cnt++)
+                for (int cnt = 0; cnt < _arrVariablesToWrite.Count(); cnt++)
                 {
-                    Variable v = _arrChangedVariable_for_qiv_I_O[cnt];
+                    Variable v = _arrVariablesToWrite[cnt];
                     if (v == null)
                         continue;
 
@@ -2060,8 +2060,8 @@ namespace OBDAFEN.MitsubishiPlc
                             BeginInvoke(new Action(() => _ShowVariableValue(v)));
                     }
                 }
-                if (_arrChangedVariable_for_qiv_I_O.Count > 0)
-                    _arrChangedVariable_for_qiv_I_O.RemoveAll(item => item == null || item.flags == 0);
+                if (_arrVariablesToWrite.Count > 0)
+                    _arrVariablesToWrite.RemoveAll(item => item == null || item.flags == 0);
             }
             return cntCheck == 0;
         }
@@ -2290,7 +2290,7 @@ namespace OBDAFEN.MitsubishiPlc
                     continue;
 
                 // No reconnect is tried here. The thread only idles until IsConnected is true
-                // again; reconnecting is left to the _qivCheckState thread when AutoRecover is on.
+                // again; reconnecting is left to _CheckStateThread when AutoRecover is on.
                 if (!Simulate && !IsConnected)
                 {
                     continue;
@@ -2304,9 +2304,9 @@ namespace OBDAFEN.MitsubishiPlc
                 // running connection. MC1E uses m_readwriteManager; 3E and 4E both use
                 // m_extReadwriteManager.
                 if (m_mcFrame == McFrame.MC1E)
-                    _ioCheckState();
+                    _ioWriteVariables();
                 else
-                    _extCheckState();
+                    _extWriteVariables();
 
                 cnt--;
                 if (cnt > 0)
@@ -2322,7 +2322,7 @@ namespace OBDAFEN.MitsubishiPlc
 
             // Stop, _InternalStop and Dispose block on this signal, so it has to be set on every
             // way out of the loop.
-            _aev_for_qiv_I_O.Set();
+            _aev_for_thread_exit.Set();
         }
 
         /// <summary>
@@ -2350,7 +2350,7 @@ namespace OBDAFEN.MitsubishiPlc
                 return response;
             }
 
-            lock (_syncStudyData)
+            lock (_syncResponse)
             {
                 response = _btsResponse;
             }
@@ -2365,19 +2365,19 @@ namespace OBDAFEN.MitsubishiPlc
             _rectCollapseAndScaleUp = new Rectangle(this.Width - 14, rect.Top + (rect.Height - 10) / 2, 10, 10);
         }
 
-        private void btnShrink_MouseClick(object sender, MouseEventArgs e)
+        private void vmMelsecClient_MouseClick(object sender, MouseEventArgs e)
         {
             if (_rectCollapseAndScaleUp.Contains(e.Location))
                 this.Collapse = !this.Collapse;
         }
 
-        private void btnShrink_MouseMove(object sender, MouseEventArgs e)
+        private void vmMelsecClient_MouseMove(object sender, MouseEventArgs e)
         {
             _ptMouseCurPosition = e.Location;
             this.Invalidate(_rectCollapseAndScaleUp, true);
         }
 
-        private void btnShrink_Paint_1(object sender, PaintEventArgs e)
+        private void vmMelsecClient_Paint(object sender, PaintEventArgs e)
         {
             if (_rectCollapseAndScaleUp.Contains(_ptMouseCurPosition))
             {
@@ -2415,8 +2415,8 @@ namespace OBDAFEN.MitsubishiPlc
             // 1.136) = 48, minus 3 = 45 characters plus "...".
             if (child.Size.Width > parent.Size.Width)
             {
-                decimal rationToModify = (decimal)child.Size.Width / (decimal)parent.Size.Width;
-                int modifiedLength = (int)(child.Text.Length / (1.1M * rationToModify));
+                decimal ratioToModify = (decimal)child.Size.Width / (decimal)parent.Size.Width;
+                int modifiedLength = (int)(child.Text.Length / (1.1M * ratioToModify));
                 if (appendEllipsis) modifiedLength -= 3;
                 if (modifiedLength < 0) modifiedLength = 0;
                 child.Text = child.Text.Substring(0, modifiedLength);
@@ -2425,15 +2425,15 @@ namespace OBDAFEN.MitsubishiPlc
         }
         #endregion
 
-        private void txtMessageBoxContent_KeyUp(object sender, KeyEventArgs e)
+        private void txtValue_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.KeyCode == Keys.Return)
             {
-                button3_Click(sender, e);
+                btnWrite_Click(sender, e);
             }
         }
 
-        private void btnExampleGraph_Paint(object sender, PaintEventArgs e)
+        private void splitContainer1_Panel1_Paint(object sender, PaintEventArgs e)
         {
             Rectangle rect = _rectExpandInfo;
             Pen pen = null;
@@ -2460,7 +2460,7 @@ namespace OBDAFEN.MitsubishiPlc
             e.Graphics.DrawLine(pen, end, meet);
         }
 
-        private void btnExampleGraph_MouseClick(object sender, MouseEventArgs e)
+        private void splitContainer1_Panel1_MouseClick(object sender, MouseEventArgs e)
         {
             if (_rectExpandInfo.Contains(e.Location))
             {
@@ -2473,13 +2473,13 @@ namespace OBDAFEN.MitsubishiPlc
             }
         }
 
-        private void btnExampleGraph_MouseMove(object sender, MouseEventArgs e)
+        private void splitContainer1_Panel1_MouseMove(object sender, MouseEventArgs e)
         {
             _ptMouseCurPosition = e.Location;
             splitContainer1.Panel1.Invalidate(_rectExpandInfo, true);
         }
 
-        private void btnExampleGraph_MouseLeave(object sender, EventArgs e)
+        private void splitContainer1_Panel1_MouseLeave(object sender, EventArgs e)
         {
             // (-1, -1) lies outside both hover rectangles, so the highlight turns off.
             _ptMouseCurPosition = new Point(-1, -1);
@@ -2546,10 +2546,10 @@ namespace OBDAFEN.MitsubishiPlc
                 // waited for before base disposal.
                 Stop();
 
-                if (_tdStudyIOState != null && _tdStudyIOState.IsAlive)
+                if (_tdCheckState != null && _tdCheckState.IsAlive)
                 {
-                    _ctks_for_qiv_I_O.Cancel();
-                    _aev_for_qiv_I_O.WaitOne();
+                    _ctks_for_check_state.Cancel();
+                    _aev_for_thread_exit.WaitOne();
                 }
             }
 
@@ -2696,7 +2696,7 @@ namespace OBDAFEN.MitsubishiPlc
             this.txtIpAddr.Size = new System.Drawing.Size(111, 21);
             this.txtIpAddr.TabIndex = 2;
             this.txtIpAddr.Text = "192.168.127.10";
-            this.txtIpAddr.TextChanged += new System.EventHandler(this.txtAddr_TextChanged);
+            this.txtIpAddr.TextChanged += new System.EventHandler(this.txtIpAddr_TextChanged);
             // 
             // txtPortNum
             // 
@@ -2844,7 +2844,7 @@ namespace OBDAFEN.MitsubishiPlc
             this.btnEditVariables.Text = "编辑变量表";
             this.toolTip1.SetToolTip(this.btnEditVariables, "编辑需要读写的PLC变量");
             this.btnEditVariables.UseVisualStyleBackColor = true;
-            this.btnEditVariables.Click += new System.EventHandler(this.editPLC_Click);
+            this.btnEditVariables.Click += new System.EventHandler(this.btnEditVariables_Click);
             // 
             // txCycleTime
             // 
@@ -2853,7 +2853,7 @@ namespace OBDAFEN.MitsubishiPlc
             this.txCycleTime.Size = new System.Drawing.Size(71, 21);
             this.txCycleTime.TabIndex = 13;
             this.txCycleTime.Text = "500";
-            this.txCycleTime.TextChanged += new System.EventHandler(this.textBox2_TextChanged);
+            this.txCycleTime.TextChanged += new System.EventHandler(this.txCycleTime_TextChanged);
             // 
             // lblCycleTime
             // 
@@ -2887,7 +2887,7 @@ namespace OBDAFEN.MitsubishiPlc
             this.btnWrite.TabIndex = 30;
             this.btnWrite.Text = "写入";
             this.btnWrite.UseVisualStyleBackColor = true;
-            this.btnWrite.Click += new System.EventHandler(this.button3_Click);
+            this.btnWrite.Click += new System.EventHandler(this.btnWrite_Click);
             // 
             // txtValue
             // 
@@ -2896,7 +2896,7 @@ namespace OBDAFEN.MitsubishiPlc
             this.txtValue.Name = "txtValue";
             this.txtValue.Size = new System.Drawing.Size(181, 21);
             this.txtValue.TabIndex = 29;
-            this.txtValue.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txtMessageBoxContent_KeyUp);
+            this.txtValue.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txtValue_KeyDown);
             // 
             // splitContainer1
             // 
@@ -2912,10 +2912,10 @@ namespace OBDAFEN.MitsubishiPlc
             this.splitContainer1.Panel1.Controls.Add(this.picIoState);
             this.splitContainer1.Panel1.Controls.Add(this.chkContinuousPing);
             this.splitContainer1.Panel1.Controls.Add(this.btnPing);
-            this.splitContainer1.Panel1.Paint += new System.Windows.Forms.PaintEventHandler(this.btnExampleGraph_Paint);
-            this.splitContainer1.Panel1.MouseClick += new System.Windows.Forms.MouseEventHandler(this.btnExampleGraph_MouseClick);
-            this.splitContainer1.Panel1.MouseLeave += new System.EventHandler(this.btnExampleGraph_MouseLeave);
-            this.splitContainer1.Panel1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.btnExampleGraph_MouseMove);
+            this.splitContainer1.Panel1.Paint += new System.Windows.Forms.PaintEventHandler(this.splitContainer1_Panel1_Paint);
+            this.splitContainer1.Panel1.MouseClick += new System.Windows.Forms.MouseEventHandler(this.splitContainer1_Panel1_MouseClick);
+            this.splitContainer1.Panel1.MouseLeave += new System.EventHandler(this.splitContainer1_Panel1_MouseLeave);
+            this.splitContainer1.Panel1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.splitContainer1_Panel1_MouseMove);
             // 
             // splitContainer1.Panel2
             // 
@@ -3170,7 +3170,7 @@ namespace OBDAFEN.MitsubishiPlc
             // IdleTimer
             // 
             this.IdleTimer.Interval = 1000;
-            this.IdleTimer.Tick += new System.EventHandler(this._periodtick);
+            this.IdleTimer.Tick += new System.EventHandler(this.IdleTimer_Tick);
             // 
             // vmMelsecClient
             // 
@@ -3183,9 +3183,9 @@ namespace OBDAFEN.MitsubishiPlc
             this.Name = "vmMelsecClient";
             this.Size = new System.Drawing.Size(264, 403);
             this.Load += new System.EventHandler(this.vmMelsecClient_Load);
-            this.Paint += new System.Windows.Forms.PaintEventHandler(this.btnShrink_Paint_1);
-            this.MouseClick += new System.Windows.Forms.MouseEventHandler(this.btnShrink_MouseClick);
-            this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.btnShrink_MouseMove);
+            this.Paint += new System.Windows.Forms.PaintEventHandler(this.vmMelsecClient_Paint);
+            this.MouseClick += new System.Windows.Forms.MouseEventHandler(this.vmMelsecClient_MouseClick);
+            this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.vmMelsecClient_MouseMove);
             this.Resize += new System.EventHandler(this.vmMelsecClient_Resize);
             this.tabControl.ResumeLayout(false);
             this.tpSettings.ResumeLayout(false);
@@ -3275,7 +3275,7 @@ namespace OBDAFEN.MitsubishiPlc
         public delegate void vmPlcEventHandler<TEventArgs>(
             vmMelsecClient sender, TEventArgs e) where TEventArgs : EventArgs;
 
-        public delegate void TcpIpEventHandler<TcpIpNotifyEventArgs>(
-            vmMelsecClient sender, TcpIpNotifyEventArgs e) where TcpIpNotifyEventArgs : EventArgs;
+        public delegate void TcpIpEventHandler<TEventArgs>(
+            vmMelsecClient sender, TEventArgs e) where TEventArgs : EventArgs;
     }
 }
