@@ -293,10 +293,10 @@ namespace McProtocol
             }
 
             // 応答データ長を取得
-            byte[] lByte = new byte[2] { recv[pos - 4], recv[pos - 3] }; ;
+            byte[] lByte = new byte[2] { recv[pos - 4], recv[pos - 3] };
 
             // 終了コードを取得
-            byte[] eByte = new byte[2] { recv[pos - 2], recv[pos - 1] }; ;
+            byte[] eByte = new byte[2] { recv[pos - 2], recv[pos - 1] };
 
             // A length field below 2 gives a negative count that never matches the bytes received.
             int rlen = BitConverter.ToUInt16(lByte, 0) - 2;
