@@ -576,16 +576,16 @@ namespace Mc3EProtocol
 
 		/// <summary>
 		/// An empty response is returned without asking the codec. ErrMsg is set only when
-		/// IsResponseComplete returns false, and the response is returned either way. Callers take
+		/// IsResponseComplete returns true, and the response is returned either way. Callers take
 		/// their result code from ParseResponse, not from this method.
 		/// </summary>
 		private byte[] SendAndCheck(byte[] frame)
 		{
 			byte[] response = this.SendFrame(frame);
-			if (response.Length != 0 && !this.Codec.IsResponseComplete(response))
+			if (response.Length != 0 && this.Codec.IsResponseComplete(response))
 			{
-				// The message ends with the whole incomplete response as hex, so the raw reply
-				// can be inspected.
+				// The message ends with the whole response as hex, so the raw reply can be
+				// inspected.
 				this.client.ErrMsg = StringResources.Decoder.Get(114) + OBDAFEN.PubVarFuncs.vmPubVarFuncs.BytesToHexString(response, true);
 			}
 			return response;

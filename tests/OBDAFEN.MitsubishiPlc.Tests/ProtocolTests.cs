@@ -110,8 +110,11 @@ namespace OBDAFEN.MitsubishiPlc.Tests
                 Assert.Equal(new byte[] { 0x50, 0, 0, 0xFF, 0xFF, 3, 0, 14, 0, 0x10, 0, 0x01, 0x14, 1, 0, 0x10, 0, 0, 0x90, 3, 0, 0x10, 0x10 },
                     plc.Requests.Last());
 
+                // A whole reply is not logged: ErrMsg does not hold its hex.
+                host.Client.ErrMsg = "";
                 bool[] bits;
                 Assert.Equal(0, client.ReadBitsByCode(MelsecMcClient.DeviceCode.M, 0x10, 3, out bits));
+                Assert.DoesNotContain("D0 00 00 FF FF 03 00 04 00 00 00 10 10", host.Client.ErrMsg);
                 Assert.Equal(new byte[] { 0x01, 0x04, 1, 0, 0x10, 0, 0, 0x90, 3, 0 }, plc.Requests.Last().Skip(11).ToArray());
                 Assert.Equal(new[] { true, false, true }, bits);
 
